@@ -36,6 +36,7 @@ namespace Fly
         RightThumbstickDown,
         RightThumbstickLeft,
         RightThumbstickRight,        
+        LeftStick,
         /// <summary>
         /// Count of the values above; keep it last so it can size per-button arrays.
         /// </summary>

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Storage;
 
 namespace Fly
 {
@@ -88,7 +86,6 @@ namespace Fly
             return 0;
         }
 
-        public delegate void gamepadButtonDelegate(InputDevice i, Buttons buttons);
 
         public event gamepadButtonDelegate onGamepadButtonDown;
         public event gamepadButtonDelegate onGamepadButtonUp;
@@ -468,7 +465,6 @@ namespace Fly
             Mouse.SetPosition((int)screenPos.X, (int)screenPos.Y);
         }
 
-        public delegate void keyDelegate(Keys k);
 
         // A keyDelegate function is called whenever the keyboard input changes. (when a key is pressed down/up)
         public event keyDelegate keyPress;
@@ -482,7 +478,6 @@ namespace Fly
         /// <summary>
         /// A mouseButtonDelegate function is called when a mouse button is used. (pressed, and released respectively)
         /// </summary>
-        public delegate void mouseButtonDelegate(Buttons button);
         public event mouseButtonDelegate mouseButtonDown;
         public event mouseButtonDelegate mouseButtonUp;
         private MouseState oldMouseState;

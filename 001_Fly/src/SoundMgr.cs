@@ -103,7 +103,7 @@ namespace Fly
 			}
 		}
 
-		public static void PlaySound(string name, float volume, float pitch, float pan)
+		public static void PlaySound(string name, float volume, float pitch = 0.0f, float pan = 0.0f)
 		{
 			SoundEffect eff = null;
 			if (soundMap.TryGetValue(name, out eff))

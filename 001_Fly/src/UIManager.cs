@@ -17,7 +17,7 @@ namespace Fly
 		/// The file's top element is parsed as the child of a temporary root; that child is
 		/// detached and registered, and the temporary root is hidden and shut down.
 		/// </summary>
-		public static UIElement Load(string file, ContentManager content, GraphicsDevice device, string contentDir)
+		public static UIElement Load(string file, ContentManager content, GraphicsDevice device = null, string contentDir = null)
 		{
 			XDocument doc = XDocument.Load(file);
 

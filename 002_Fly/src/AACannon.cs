@@ -55,7 +55,7 @@ namespace Fly
                 Vector2 end = new Vector2();
                 // The turret turns and fires only when the first three quarters of a barrel length
                 // toward the enemy commander is clear of terrain.
-                if (Terrain.LinearCastAccurate(cannon.Position, cannon.Position + dir * cannon.Renderable.Size.X * 0.75f, ref end) == false)
+                if (Terrain.LinearCastAccurate(cannon.Position, cannon.Position + dir * cannon.Renderable.Size.X * 0.75f, out end) == false)
                 {
                     float desiredAngle = (float)Math.Atan2(dir.Y, dir.X);
                     cannon.FireAngle = MoreMath.Lerp(cannon.FireAngle, desiredAngle, delta * 4);

@@ -373,7 +373,7 @@ namespace Fly
                             // Switch to buying when nothing is held, or when a different slot is
                             // held and income exceeds 1/20 of the level-0 cost per second. For
                             // example, a 400-cost slot needs more than 20 gold per second.
-                            if (player.slotToFire == null || (player.slotToFire != slotToBuild && player.GetGoldPerSec() > slotToBuild.costs[0] / 20f))
+                            if (player.slotToFire == null || (player.slotToFire != slotToBuild && player.GetGoldPerSec() > slotToBuild.GetCost(0) / 20f))
                             {
                                 TryBuyAtHQ(slotToBuild.key, delta);
                                 return;

@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 
 #if WINDOWS
-using Microsoft.Xna.Framework.Storage;
 #endif
 
 namespace Fly

@@ -48,14 +48,14 @@ namespace Fly
 			playerID = pID;
 
 			selectorGear = new Sprite();
-			selectorGear.RenderMode = Culler.RenderMode.HealthBarOverPixel;
+			selectorGear.RenderMode = Culler.RenderMode.ScreenSpace;
 			toggleGear = new Sprite();
-			toggleGear.RenderMode = Culler.RenderMode.HealthBarOverPixel;
+			toggleGear.RenderMode = Culler.RenderMode.ScreenSpace;
 
 			for (int i = 0; i < 2; i++) 
 			{
 				driveGears[i] = new Sprite("MiscArt/uigear", Game1.content);
-				driveGears[i].RenderMode = Culler.RenderMode.HealthBarOverPixel;
+				driveGears[i].RenderMode = Culler.RenderMode.ScreenSpace;
 				driveGears[i].Size = new Vector2(200, 200);
 			}
 
@@ -218,7 +218,7 @@ namespace Fly
 			buildingMover = new Sprite();
 			buildingMover.Show();
 			buildingMover.Z = 1f;
-			buildingMover.RenderMode = Culler.RenderMode.HealthBarOverPixel;
+			buildingMover.RenderMode = Culler.RenderMode.ScreenSpace;
 		}
 
 		public void SetCharacterImage(string texName)
@@ -427,7 +427,7 @@ namespace Fly
 			UIElement hovered = GetSelectedGridUI();
 
 			selector.Origin = new Vector2(0, 0);
-			selector.RenderMode = Culler.RenderMode.HealthBarOverPixel;
+			selector.RenderMode = Culler.RenderMode.ScreenSpace;
 			if (ui.Visible)
 			{
 				onSelect.Show();
@@ -532,13 +532,13 @@ namespace Fly
 					new Vector2((slotSize.X - newSize.X) * 0.5f, (slotSize.Y - newSize.Y) * 0.9f);
 			}
 
-			if (p.InputDevice == Player.InputDevice.KeyBoard)
+			if (p.InputDevice == InputDevice.Keyboard)
 			{
 					ui.GetElementByName("readybutton").SetTexture("UI/Global/btn_key_rect_Enter_med");
 					ui.GetElementByName("backbutton").SetTexture("UI/Global/btn_key_rect_Shift_med");
 					ui.GetElementByName("Re Pick").GetElementByName("Btn").SetTexture("UI/Global/btn_key_rect_Shift_med");
 			}
-			if (p.InputDevice != Player.InputDevice.KeyBoard)
+			if (p.InputDevice != InputDevice.Keyboard)
 			{
 				ui.GetElementByName("readybutton").SetTexture("UI/Global/btn_xbox_start_med");
 				ui.GetElementByName("backbutton").SetTexture("UI/Global/btn_xbox_b_wide_med");

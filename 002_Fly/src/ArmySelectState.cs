@@ -78,7 +78,7 @@ namespace Fly
             for (int i = 0; i < sceneryGears.Length; ++i)
             {
                 sceneryGears[i] = new Sprite("MiscArt/uigear", Game1.content);
-                sceneryGears[i].RenderMode = Culler.RenderMode.UI;
+                sceneryGears[i].RenderMode = Culler.RenderMode.ScreenSpace;
                 sceneryGears[i].Size = new Vector2(300, 300);
             }
             for (int i = 0; i < 2; ++i)
@@ -154,10 +154,10 @@ namespace Fly
                 Player p = null;
                 // Players persist in PlayerMap between visits and are only created if missing.
                 // GoBackToLastState clears the map so the next visit starts fresh.
-                if (!Player.PlayerMap.TryGetValue(i, out p))
+                if (!Structure.PlayerMap.TryGetValue(i, out p))
                 {
                      p = new Player(i, GameState.content, WorldManager.world);                 
-                    Player.PlayerMap.Add(i, p);
+                    Structure.PlayerMap.Add(i, p);
                 }
                
               
@@ -193,7 +193,7 @@ namespace Fly
                 // selection.
                 if (!GamePad.GetState(PlayerIndex.One).IsConnected && i == 0)
                 {
-                    Player.GetPlayer(0).InputDevice = InputDevice.Keyboard1;
+                    Structure.GetPlayer(0).InputDevice = InputDevice.Keyboard;
                     
                     subState[i] = SubState.SelectingCharacter;
                 }
@@ -208,7 +208,7 @@ namespace Fly
 
             if (cachedNextState == GameStateType.Campaign)
             {
-                World wor = MatchMaker.preferredWorld;
+                string wor = MatchMaker.preferredWorld;
                 doBuildingSelect = Levels.GetLevelIndexFor(wor) >= 8;
             }
 
@@ -261,18 +261,18 @@ namespace Fly
             // In campaign, player 1's device follows whether the first gamepad is connected, so a
             // pad plugged in or pulled out mid-lobby takes effect right away.
             if (cachedNextState == GameStateType.Campaign)
-                if (Player.PlayerMap.Count > 0 && Player.PlayerMap[0] != null)
+                if (Structure.PlayerMap.Count > 0 && Structure.PlayerMap[0] != null)
                 {
                     GamePadState gs = GamePad.GetState(PlayerIndex.One);
                     if (gs.IsConnected)
-                        Player.PlayerMap[0].InputDevice = InputDevice.Xbox360_1;
+                        Structure.PlayerMap[0].InputDevice = InputDevice.GamePad1;
                     else
-                        Player.PlayerMap[0].InputDevice = InputDevice.Keyboard1;
+                        Structure.PlayerMap[0].InputDevice = InputDevice.Keyboard;
                 }
 
             // The AI-join prompt shows the X button icon that matches player 1's device, since
             // player 1 presses it to cycle difficulty.
-            if (Player.PlayerMap[0].InputDevice != InputDevice.Keyboard1)
+            if (Structure.PlayerMap[0].InputDevice != InputDevice.Keyboard)
                 playerStatus[1].GetElementByName("AIJoin").SetTexture("UI/Global/btn_xbox_x_med");
             else
                 playerStatus[1].GetElementByName("AIJoin").SetTexture("UI/Global/btn_key_sq_X_med");
@@ -381,7 +381,7 @@ namespace Fly
                                     {
                                         playerStatus[i].GetElementByName("GamepadJoin").Show();
                                     }
-                                    else if (Player.PlayerMap[(i + 1) % 2].InputDevice != InputDevice.Xbox360_1)
+                                    else if (Structure.PlayerMap[(i + 1) % 2].InputDevice != InputDevice.GamePad1)
                                     {
                                         playerStatus[i].GetElementByName("GamepadJoin").Show();
                                     }
@@ -394,7 +394,7 @@ namespace Fly
 
                                 // The keyboard join is offered only while the other side is not on
                                 // the keyboard, since one device cannot drive both sides.
-                                if (Player.PlayerMap[(i + 1) % 2].InputDevice != InputDevice.Keyboard1)
+                                if (Structure.PlayerMap[(i + 1) % 2].InputDevice != InputDevice.Keyboard)
                                 {
                                     playerStatus[i].GetElementByName("KeyboardJoin").Show();
                                 }
@@ -437,7 +437,7 @@ namespace Fly
                         playerStatus[i].Hide();
                         charSel[i].Hide(false);
                         readyStatus[i].Visible = false;
-                        Player p = Player.PlayerMap[i];
+                        Player p = Structure.PlayerMap[i];
                         // The player is updated only in this sub-state.
                         p.Update(delta);
                         if (foundOpponent)
@@ -526,8 +526,8 @@ namespace Fly
                 nextState = cachedNextState;
                 if (opponent == Opponent.AI)
                 {
-                    Player aiPlayer = Player.PlayerMap[1];
-                    aiPlayer.ai = new AI(Player.PlayerMap[1], Player.PlayerMap[0], WorldManager.world);
+                    Player aiPlayer = Structure.PlayerMap[1];
+                    aiPlayer.ai = new AI(Structure.PlayerMap[1], Structure.PlayerMap[0], WorldManager.world);
                     aiPlayer.ai.Difficulty = difficultyLevel;
                     aiPlayer.ai.globalBehaviors.Add(new ActivateStructureBehavior(aiPlayer.ai));
                     // The AI gets no card picker. Its army is drawn here at random from the
@@ -558,10 +558,10 @@ namespace Fly
                 }
                 else
                 {
-                    Player.PlayerMap[0].ShutdownAI();
-                    Player.PlayerMap[0].PlaySounds = true;
-                    Player.PlayerMap[1].ShutdownAI();
-                    Player.PlayerMap[1].PlaySounds = true;
+                    Structure.PlayerMap[0].ShutdownAI();
+                    Structure.PlayerMap[0].PlaySounds = true;
+                    Structure.PlayerMap[1].ShutdownAI();
+                    Structure.PlayerMap[1].PlaySounds = true;
                 }
 
             }
@@ -602,9 +602,9 @@ namespace Fly
         /// </summary>
         private void GoBackToLastState()
         {
-            Player.PlayerMap[0].Shutdown();
-            Player.PlayerMap[1].Shutdown();
-            Player.PlayerMap.Clear();
+            Structure.PlayerMap[0].Shutdown();
+            Structure.PlayerMap[1].Shutdown();
+            Structure.PlayerMap.Clear();
             nextState = GameStateType.LevelSelect;
         }
 
@@ -621,17 +621,17 @@ namespace Fly
             {
                 ReadyUpFor(i);
                 List<string> slotKeys = new List<string>();
-                Player.PlayerMap[i].availableSlots.Clear();
+                Structure.PlayerMap[i].availableSlots.Clear();
                 // Player i's available slots are rebuilt from the chosen cards, matched by their
                 // UI element names, in the order they are shown.
                 for (int s = 0; s < selInfo[i].numArmySlots; ++s)
                 {
                     string key = selInfo[i].ui.GetElementByName("selected cards").GetChild(s).Name;
-                    Slot slot = Player.PlayerMap[i].FindSlotByName(key);
-                    Player.PlayerMap[i].availableSlots.Add(slot);
+                    Slot slot = Structure.PlayerMap[i].FindSlotByName(key);
+                    Structure.PlayerMap[i].availableSlots.Add(slot);
                     slotKeys.Add(key);
                 }
-                Player.PlayerMap[i].buildUI.RefreshBuildUI();
+                Structure.PlayerMap[i].buildUI.RefreshBuildUI();
 
                 subState[i] = SubState.BothReady;
             }
@@ -651,10 +651,10 @@ namespace Fly
                 // && binds tighter than ||, so this reads (Keyboard1 and A) or Start from any
                 // device. A gamepad must press Start to join, while the keyboard can use A or
                 // Start.
-                if(index == InputDevice.Keyboard1 && b == Buttons.A || b == Buttons.Start)
+                if(index == InputDevice.Keyboard && b == Buttons.A || b == Buttons.Start)
                 {
                     
-                    Player.PlayerMap[0].InputDevice = index;
+                    Structure.PlayerMap[0].InputDevice = index;
                     subState[0] = SubState.SelectingCharacter;
                     SoundMgr.PlaySound("Sound/select");
                     SoundMgr.PlaySound("Sound/stonemove", 1, 0.1f);
@@ -665,13 +665,13 @@ namespace Fly
 
             // Player 2 can join only from a device player 1 is not using, and not once the
             // countdown has started.
-            if (subState[1] == SubState.SelectingInput && index != Player.PlayerMap[0].InputDevice)
+            if (subState[1] == SubState.SelectingInput && index != Structure.PlayerMap[0].InputDevice)
             {
-                if (index == InputDevice.Keyboard1 && b == Buttons.A || b == Buttons.Start)
+                if (index == InputDevice.Keyboard && b == Buttons.A || b == Buttons.Start)
                 {
                     if (!MatchMaker.GetCountingDown())
                     {
-                        Player.PlayerMap[1].InputDevice = index;
+                        Structure.PlayerMap[1].InputDevice = index;
                         subState[1] = SubState.SelectingCharacter;
                         opponent = Opponent.LocalHuman;
                         foundOpponent = true;
@@ -683,9 +683,9 @@ namespace Fly
             }
 
             // Map the device to its side; input from a device neither side uses is ignored.
-            if (Player.PlayerMap[0].InputDevice == index)
+            if (Structure.PlayerMap[0].InputDevice == index)
                 i = 0;
-            else if (Player.PlayerMap[1].InputDevice == index)
+            else if (Structure.PlayerMap[1].InputDevice == index)
                 i = 1;
 
             if (i == -1)
@@ -719,7 +719,7 @@ namespace Fly
 
             // Start from a gamepad makes the local player take over the AI slot in multiplayer, or
             // readies a side that is picking cards. The keyboard uses A for this.
-            if (b == Buttons.Start && index != InputDevice.Keyboard1)
+            if (b == Buttons.Start && index != InputDevice.Keyboard)
             {
                 if (i == 1 && opponent == Opponent.AI)
                 {
@@ -772,7 +772,7 @@ namespace Fly
                 }
                 // In addition to the branch above, Start readies the side once its card selection
                 // is full.
-                if (b == Buttons.Start || (index == InputDevice.Keyboard1 && b == Buttons.A))
+                if (b == Buttons.Start || (index == InputDevice.Keyboard && b == Buttons.A))
                 {
                     if (selInfo[i].IsFilled())
                     {
@@ -811,9 +811,9 @@ namespace Fly
                     // Locked commanders cannot be confirmed.
                     if (b == Buttons.A && SavedData.IsCharacterUnlocked(charSel[i].GetSelectedCharacterName()))
                     {
-                        Player.PlayerMap[i].Character = charSel[i].GetSelectedCharacter();
-                        Player.PlayerMap[i].skillTree = SavedData.GetSkilltreeFor(i, charSel[i].GetSelectedCharacterName());
-                        selInfo[i].SetCharacterImage(Player.PlayerMap[i].Character.def.texName);
+                        Structure.PlayerMap[i].Character = charSel[i].GetSelectedCharacter();
+                        Structure.PlayerMap[i].skillTree = SavedData.GetSkilltreeFor(i, charSel[i].GetSelectedCharacterName());
+                        selInfo[i].SetCharacterImage(Structure.PlayerMap[i].Character.def.texName);
                         SoundMgr.PlaySound("Sound/select");
 
                         if (doBuildingSelect)

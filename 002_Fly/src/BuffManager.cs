@@ -88,7 +88,7 @@ namespace Fly {
         /// <summary>
         /// Duration of -1 means never end.
         /// </summary>
-        public void TryAddBuff(float value, Buff.Type buffType, Buff.Owner id, float duration, GameObj source)
+        public void TryAddBuff(float value, Buff.Type buffType, Buff.Owner id, float duration = -1, GameObj source = null)
         {
             int buffIndex = GetBuffBySource(source);
 

@@ -110,11 +110,11 @@ namespace Fly
             this.player = p;
             selector = new Sprite("ui/Global/highlight_card");
             redx = new Sprite("UI/InGame/red_x");
-            redx.RenderMode = Culler.RenderMode.OverHUD;
+            redx.RenderMode = Culler.RenderMode.ScreenSpace;
 
 
             highlight = new Sprite("UI/Global/whitepixel");
-            highlight.FilterMode = Renderable.Filter.NearestNeighbor;
+            highlight.FilterMode = Renderable.Filter.Point;
 
         }
         public bool Visible
@@ -334,7 +334,7 @@ namespace Fly
                     selectedCard.ScaleOrigin = new Vector2(25, 50) + selectedCard.Position;
                     string name = selectedCard.Name;
 
-                    selector.RenderMode = Culler.RenderMode.OverHUD;
+                    selector.RenderMode = Culler.RenderMode.ScreenSpace;
 
                     selector.Origin = new Vector2(0.5f, 0.5f);
                     buildUI.GetElementByName("A to pick").ScreenPosition = selectedCard.ScreenPosition +
@@ -388,12 +388,12 @@ namespace Fly
                     tooltip.ScreenPosition = selectedCard.ScreenPosition + new Vector2(-20, -20);
                     highlight.Visible = buildUI.Visible;
                     highlight.Size = selectedCard.GetElementByName("card").Sprite.Size;
-                    highlight.BlendMode = BlendMode.Light;
+                    highlight.BlendMode = BlendMode.Additive;
                     if (valid)
                     {
                         // Pulses brightness between 25 and 75 with the sine of time.
                         byte num = (byte)(50 + selectPulse * 25);
-                        highlight.Color = new Color(num, num, num, 255);
+                        highlight.Color = new Color((int)num, num, num, 255);
                     }
                     else
                     {
@@ -401,7 +401,7 @@ namespace Fly
                     }
                   highlight.Origin = new Vector2(0,0);
                     highlight.Z = 0.5f;
-                    highlight.RenderMode = Culler.RenderMode.OverHUD;
+                    highlight.RenderMode = Culler.RenderMode.ScreenSpace;
                     highlight.Position = selectedCard.ScreenPosition;
 
 

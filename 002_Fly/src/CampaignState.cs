@@ -109,7 +109,7 @@ namespace Fly
                 for (int i = 0; i < WorldManager.world.initPositions.Count; i++)
                 {
                     // Each start point is dropped straight down up to 1024 units onto the terrain.
-                    Terrain.LinearCastAccurate(WorldManager.world.initPositions[i].pos, WorldManager.world.initPositions[i].pos + new Vector2(0, 1024), ref ipos);
+                    Terrain.LinearCastAccurate(WorldManager.world.initPositions[i].pos, WorldManager.world.initPositions[i].pos + new Vector2(0, 1024), out ipos);
                     Player p = Structure.PlayerMap[WorldManager.world.initPositions[i].playerID];
                     Structure s = Structure.BuildFromSlot(p.FindSlotByKey(WorldManager.world.initPositions[i].k), p.ID);
                     s.Position = ipos;

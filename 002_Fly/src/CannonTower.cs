@@ -5,8 +5,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 using System.Xml.Linq;
 
 #endregion
@@ -21,7 +19,7 @@ namespace Fly
         /// Sentinel compared against the player's input device to choose mouse aiming over gamepad
         /// stick aiming.
         /// </summary>
-        private const PlayerIndex MouseInputDevice = (PlayerIndex)(-2);
+        private const InputDevice MouseInputDevice = InputDevice.Mouse;
 
         public static float InitialChargeTime = 0.5f;
         private Sprite[] shotPreviewSprites = new Sprite[shotPreviewCount];

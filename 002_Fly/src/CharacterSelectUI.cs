@@ -158,7 +158,7 @@ namespace Fly
                 currSkilltree = SavedData.GetSkilltreeFor(0, GetSelectedCharacterName());
             spotLight.Z = 0.49f;
             spotLight.RenderMode = Culler.RenderMode.WorldSpace;
-            spotLight.BlendMode = Renderer.BlendMode.Additive;
+            spotLight.BlendMode = BlendMode.Additive;
             spotLight.Origin = new Vector2(0.5f, 0.0f);
             spotLight.Position = charSelUI.ScreenPosition + new Vector2(255, 120);
             
@@ -285,7 +285,7 @@ namespace Fly
             // Medals left to spend are the star count minus the cost of skills already assigned.
             charSelUI.GetElementByName("medalcount").Text = (SavedData.GetStarCount() - (currSkilltree.NumSkillsAssigned * SkilltreeUI.CostPerSkill)).ToString();
                 
-            charSelUI.GetElementByName("flasher").Sprite.BlendMode = Renderer.BlendMode.Additive;
+            charSelUI.GetElementByName("flasher").Sprite.BlendMode = BlendMode.Additive;
             // Flashes the button only when at least one more skill can be bought.
             if (SavedData.GetStarCount() - (currSkilltree.NumSkillsAssigned * SkilltreeUI.CostPerSkill) >= SkilltreeUI.CostPerSkill )
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using C3.XNA;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
@@ -234,7 +233,7 @@ namespace Fly
 
             damageFlasher.Visible = this.renderable.ShouldRender();
             damageFlasher.Position = renderable.Position;
-            damageFlasher.BlendMode = BlendMode.PlusLighter;
+            damageFlasher.BlendMode = BlendMode.Additive;
 
             if (invulnerabilityTime > 0)
             {

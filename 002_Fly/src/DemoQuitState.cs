@@ -41,12 +41,12 @@ namespace Fly
             HideTransition(delta);
             // Prompts default to gamepad images and switch to keyboard images when pad one is
             // disconnected, refreshed every frame.
-            titleUI.GetElementByName("dismissbutton").SetTexture(Game1.GetImageForButton(Buttons.B, InputDevice.GAMEPAD_1, titleUI.GetElementByName("quitbutton").Size));
-            titleUI.GetElementByName("quitbutton").SetTexture(Game1.GetImageForButton(Buttons.A, InputDevice.GAMEPAD_1, titleUI.GetElementByName("quitbutton").Size));
+            titleUI.GetElementByName("dismissbutton").SetTexture(Game1.GetImageForButton(Buttons.B, InputDevice.GamePad1, titleUI.GetElementByName("quitbutton").Size));
+            titleUI.GetElementByName("quitbutton").SetTexture(Game1.GetImageForButton(Buttons.A, InputDevice.GamePad1, titleUI.GetElementByName("quitbutton").Size));
             if (!GamePad.GetState(PlayerIndex.One).IsConnected)
             {
-                titleUI.GetElementByName("dismissbutton").SetTexture(Game1.GetImageForButton(Buttons.B, InputDevice.KEYBOARD, titleUI.GetElementByName("dismissbutton").Size));
-                titleUI.GetElementByName("quitbutton").SetTexture(Game1.GetImageForButton(Buttons.A, InputDevice.KEYBOARD, titleUI.GetElementByName("quitbutton").Size));
+                titleUI.GetElementByName("dismissbutton").SetTexture(Game1.GetImageForButton(Buttons.B, InputDevice.Keyboard, titleUI.GetElementByName("dismissbutton").Size));
+                titleUI.GetElementByName("quitbutton").SetTexture(Game1.GetImageForButton(Buttons.A, InputDevice.Keyboard, titleUI.GetElementByName("quitbutton").Size));
             }
             base.Update(delta);
         }

@@ -1,8 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 
-using GameLib;
-using GameLib.Input;
 
 namespace Fly
 {

@@ -2,8 +2,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using GameLib;
-using GameLib.Input;
 
 namespace Fly
 {
@@ -152,7 +150,7 @@ namespace Fly
 
                         byte grey = (byte)(Game1.RandMinMax(0, 1) * 50);
                         DebrisManager.AddDebris(renderable.Position, vel, speed,
-                                                new Color(grey, grey, grey, 255));
+                                                new Color((int)grey, grey, grey, 255));
                     }
                 }
             }
@@ -220,7 +218,7 @@ namespace Fly
 
                         DebrisManager.AddDebris(new Vector2(Game1.RandMinMax(leftPos.X, rightPos.X),
                                                             Game1.RandMinMax(leftPos.Y, rightPos.Y)),
-                                                vel, speed, new Color(grey, grey, grey, 255));
+                                                vel, speed, new Color((int)grey, grey, grey, 255));
                     }
                 }
                 effectTime += delta;

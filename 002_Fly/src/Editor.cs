@@ -114,7 +114,7 @@ namespace Fly
                     cursor = new Sprite("whitepixel", Content);
                     cursor.Z = 1.0f;
                     cursor.Color = Color.Green;
-                    cursor.RenderMode = Culler.RenderMode.Static;
+                    cursor.RenderMode = Culler.RenderMode.ScreenSpace;
                     cursor.Scale = new Vector2(10, 10);
                     cursor.Origin = Vector2.Zero;
                 }
@@ -485,7 +485,7 @@ namespace Fly
             Vector2 mousePos = new Vector2(Mouse.GetState().X, Mouse.GetState().Y);
             mousePos = ViewContext.Active.camera.ScreenToWorld(mousePos);
 
-            if (button == Buttons.LeftButton)
+            if (button == Buttons.MouseLeftButton)
             {
                 moving = true;
 
@@ -550,12 +550,12 @@ namespace Fly
                 }
 
             }
-            if (button == Buttons.RightButton)
+            if (button == Buttons.MouseRightButton)
                 textureSheet.Hide();
 
 
 
-            if (button == Buttons.MiddleButton)
+            if (button == Buttons.MouseMiddleButton)
             {
                 // The anchor is only captured when a pan starts, so repeated mousedown events do
                 // not reset it.
@@ -570,12 +570,12 @@ namespace Fly
 
         public void HandleMouseUp(Buttons button)
         {
-            if (button == Buttons.LeftButton)
+            if (button == Buttons.MouseLeftButton)
             {
                 if (moving && selectedObj != null) PopulateProps();
                 moving = false;
             }
-            if (button == Buttons.MiddleButton)
+            if (button == Buttons.MouseMiddleButton)
             {
                 panning = false;
             }

@@ -2,10 +2,8 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 
 namespace Fly
 {
@@ -25,7 +23,7 @@ namespace Fly
             base.Init();
             renderable.Z = Terrain.BaseZ + 0.019f;
             renderable.Size = new Vector2(50, 30);
-            renderable.Color = PlayerMap[owner].Color;
+            renderable.Color = Structure.PlayerMap[owner].Color;
             renderable.Show();
             BBox = MoreMath.Translate(renderable.BoundingBox,
                   new Microsoft.Xna.Framework.Vector3(-Position, 0));
@@ -48,7 +46,7 @@ namespace Fly
             timeToPop -= delta;
 
             // The state check keeps a shot that ended some other way from being popped here.
-            if (timeToPop < 0 && ShotState == State.Normal)
+            if (timeToPop < 0 && ShotState == State.Firing)
             {
                 Explode();
             }

@@ -4,9 +4,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 
 using BloomPostprocess;
 
@@ -314,11 +311,11 @@ namespace Fly
         /// </summary>
         private Buttons GetButtonForMouseButton(Buttons button)
         {
-            if (button == Buttons.RightMouse)
+            if (button == Buttons.MouseRightButton)
             {
                 return Buttons.A;
             }
-            else if (button == Buttons.MiddleMouse)
+            else if (button == Buttons.MouseMiddleButton)
             {
                 return Buttons.B;
             }
@@ -349,11 +346,11 @@ namespace Fly
             }
             if (key== Microsoft.Xna.Framework.Input.Keys.Back)
             {
-                return Buttons.Select;
+                return Buttons.Back;
             }
             if (key == Microsoft.Xna.Framework.Input.Keys.Escape)
             {
-                return Buttons.Select;
+                return Buttons.Back;
             }
             if (key == Microsoft.Xna.Framework.Input.Keys.D)
             {
@@ -680,7 +677,7 @@ namespace Fly
                 // first Update in the same step.
                 GameStateType nextState = currState.NextState;
                 
-                if (nextState != GameStateType.Null)
+                if (nextState != GameStateType.None)
                 {
                     if (nextState == GameStateType.Quit)
                     {
@@ -753,10 +750,10 @@ namespace Fly
 
             // Layer order: Bottom, then components (including bloom) through base.Draw, then
             // StaticTop over the post-processed image.
-            Culler.Render(Culler.RenderMode.Bottom);
+            Culler.Render(Culler.RenderMode.WorldSpace);
 
             base.Draw(gameTime);
-            Culler.Render(Culler.RenderMode.StaticTop);
+            Culler.Render(Culler.RenderMode.ScreenSpace);
             if (doDebugDraw)
             {
                 DebugDraw.Flush();

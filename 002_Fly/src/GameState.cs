@@ -43,7 +43,7 @@ namespace Fly
             if (transition == null)
             {
                 transition = new Sprite();
-                transition.RenderMode = Culler.RenderMode.UI;
+                transition.RenderMode = Culler.RenderMode.ScreenSpace;
                 transition.Z = 1;
                 transition.Origin = new Vector2(0.0f);
                 transition.Show();
@@ -53,7 +53,7 @@ namespace Fly
                 black.Z = 1;
                 black.Color = Color.White;
                 black.Alpha = 0;
-                black.RenderMode = Culler.RenderMode.UI;
+                black.RenderMode = Culler.RenderMode.ScreenSpace;
                 black.Size = new Vector2(1.5f, 1) * ViewContext.Active.camera.screenSize;
                 black.Show();
 
@@ -88,9 +88,9 @@ namespace Fly
                 for (int i = 0; i < widescrTop.Length; i++)
                 {
                     widescrTop[i] = new Sprite("whitepixel");
-                    widescrTop[i].FilterMode = Renderable.Filter.Nearest;
+                    widescrTop[i].FilterMode = Renderable.Filter.Point;
                     widescrBottom[i] = new Sprite("whitepixel");
-                    widescrBottom[i].FilterMode = Renderable.Filter.Nearest;
+                    widescrBottom[i].FilterMode = Renderable.Filter.Point;
 
                     widescrBottom[i].Position = new Vector2(i * widescrTop[i].Size.X, Game1.fullView.view.Height + widescrTop[i].Size.Y - widescreenSize);
                 }
@@ -119,7 +119,7 @@ namespace Fly
             // camera is.
             black.Size = new Vector2(3000, 4000);
             black.Position = ViewContext.Active.camera.Center;
-            black.RenderMode = Culler.RenderMode.UIAboveGame;
+            black.RenderMode = Culler.RenderMode.ScreenSpace;
 
             black.Origin = new Vector2(0.5f);
 
@@ -174,7 +174,7 @@ namespace Fly
 
 
             if (music != null)
-                music.soundType = SoundMgr.SoundInstance.SoundType.Background;
+                music.soundType = SoundMgr.SoundInstance.SoundType.Music;
 
 
             Vector2 widescrSize = new Vector2(ViewContext.Active.camera.screenSize.X, widescreenSize);
@@ -198,8 +198,8 @@ namespace Fly
 
                 widescrTop[i].Origin = new Vector2(0, 0);
                 widescrTop[i].SpriteEffects = Microsoft.Xna.Framework.Graphics.SpriteEffects.FlipVertically;
-                widescrTop[i].RenderMode = Culler.RenderMode.UI;
-                widescrTop[i].Color = new Color(0, 0, 0, a);
+                widescrTop[i].RenderMode = Culler.RenderMode.ScreenSpace;
+                widescrTop[i].Color = new Color(0, 0, 0, (int)a);
                 widescrTop[i].Z = 0.91f;
                 widescrTop[i].Size = new Vector2(128, 256);
 
@@ -211,8 +211,8 @@ namespace Fly
                     MoreMath.Lerp(widescrBottom[i].Position.Y, desiredYBot, delta * 8));
 
                 widescrBottom[i].Origin = new Vector2(0, 1);
-                widescrBottom[i].RenderMode = Culler.RenderMode.UI;
-                widescrBottom[i].Color = new Color(0, 0, 0, a);
+                widescrBottom[i].RenderMode = Culler.RenderMode.ScreenSpace;
+                widescrBottom[i].Color = new Color(0, 0, 0, (int)a);
                 widescrBottom[i].Z = 0.91f;
                 widescrBottom[i].Size = new Vector2(128, 256);
 

@@ -169,7 +169,7 @@ namespace Fly
 
             // With no terrain within 0.6 of the sprite height below the centre, the deposit falls
             // at 90 units per second.
-            if (!Terrain.LinearCastAccurate(renderable.Center, renderable.Center + renderable.Size * new Vector2(0, 0.6f), ref result))
+            if (!Terrain.LinearCastAccurate(renderable.Center, renderable.Center + renderable.Size * new Vector2(0, 0.6f), out result))
             {
                 Position += new Vector2(0, 90) * delta;
             }
@@ -217,12 +217,12 @@ namespace Fly
             // With no ground within 200 units below, the deposit deletes itself, and any mine
             // standing on it takes 100 damage.
             if (!Terrain.LinearCastAccurate(renderable.Center, renderable.Center + new Vector2(0, 200),
-                                      ref result))
+                                      out result))
             {
                 Delete = true; //avalanche! we're too soon!
                 if (structure != null)
                 {
-                    (structure as Structure).TakeDamage(100);
+                    (structure as Structure).TakeDamage(100, -1);
                 }
             }
 

@@ -55,7 +55,7 @@ namespace Fly
             // Fixed box around the flag chain, independent of the mine's own box.
             this.captureFlag.BBox = new BoundingBox(new Vector3(-100.0f, -100.0f, 0), new Vector3(100, 100, 0));
             (this.captureFlag.Renderable as Sprite).SetTexture("Buildings/Mine/flagpiece");
-            (this.captureFlag.Renderable as Sprite).FilterMode = Renderable.Filter.Nearest;
+            (this.captureFlag.Renderable as Sprite).FilterMode = Renderable.Filter.Point;
             this.captureFlag.BuildChain();
             GOUpdater.Add(this.captureFlag);
 

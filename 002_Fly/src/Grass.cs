@@ -68,7 +68,7 @@ namespace Fly
                     Vector2 cast1 = new Vector2(box.Min.X + j * spacingX, box.Min.Y + i * spacing);
                     Vector2 cast2 = cast1 + new Vector2(0, spacing);
 
-                    if (!Terrain.PointHit(cast1) && Terrain.LinearCastAccurate(cast1, cast2, ref pos))
+                    if (!Terrain.PointHit(cast1) && Terrain.LinearCastAccurate(cast1, cast2, out pos))
                     {
                         bool hasStructure = false;
                         for (int k = 0; k < structures.Count; ++k)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Net;
 using Fly;
 
 namespace Fly
@@ -100,7 +99,7 @@ namespace Fly
                             buttonToWait = Buttons.X;
                         }
 
-                        lines[i].writerID = Writer.Write(lines[i].text, 0.035f, new Vector2(0, -120), 2, InputDevice.None, Color.LightYellow, buttonToWait,
+                        lines[i].writerID = Writer.Write(lines[i].text, 0.035f, new Vector2(0, -120), 2, -1, Color.LightYellow, buttonToWait,
                             lines[i].portrait, lines[i].flip);
 
                         SoundMgr.PlaySound("Sound/textbubble");

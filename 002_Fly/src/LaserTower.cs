@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Graphics;
 
 
@@ -279,7 +278,7 @@ namespace Fly
                 float buildingDist = float.MaxValue;
 
                 
-                if (Terrain.LinearCast(segments[i], segments[i] + dir * 2048, ref res, null, 12, 12) == true)
+                if (Terrain.LinearCast(segments[i], segments[i] + dir * 2048, out res, null, 12, 12, false) == true)
                 {
 
                     DebugDraw.DrawLine(segments[i], res, Color.Red);
@@ -564,7 +563,7 @@ namespace Fly
                 dir /= dist;
 
                 beamSpr[i].Position = fireBeamSegments[i];
-                beamSpr[i].BlendMode = BlendMode.Subtractive;
+                beamSpr[i].BlendMode = BlendMode.Subtract;
                 beamSpr[i].Origin = new Vector2(0, 0.5f);
 
 
@@ -577,7 +576,7 @@ namespace Fly
                 beamSpr[i].Z = renderable.Z - 0.00001f;
 
                 beamSpr[i].Show();
-                beamSpr[i].BlendMode = BlendMode.Subtractive;
+                beamSpr[i].BlendMode = BlendMode.Subtract;
                 if (laserState == LaserState.Charging)
                 {
                     
@@ -716,7 +715,7 @@ namespace Fly
             // The end moves to the next terrain within 512 units, or 1024 ahead if there is none,
             // so the beam digs forward tick by tick.
             Vector2 res = new Vector2();
-            if (Terrain.LinearCast(fireBeamSegments[beamEnd], fireBeamSegments[beamEnd] + dir * 512, ref res, null, 12, 12) == true)
+            if (Terrain.LinearCast(fireBeamSegments[beamEnd], fireBeamSegments[beamEnd] + dir * 512, out res, null, 12, 12, false) == true)
             {
                 fireBeamSegments[beamEnd] = res;
             }

@@ -144,7 +144,7 @@ namespace Fly
             noteText.DropShadowColor = Color.Black;
             noteText.DropShadowDist = 1.0f;
             note = new Sprite("MiscArt/Unlocks/note_back", Game1.content);
-            note.RenderMode = Culler.RenderMode.ScreenCenter;
+            note.RenderMode = Culler.RenderMode.ScreenSpace;
 
             airshipSelector = new Sprite("UI/Map/dirigible");
         }
@@ -325,7 +325,7 @@ namespace Fly
                 scroll[i].Show();
 
                 scrollback[i].Show();
-                scrollback[i].FilterMode = Renderable.Filter.Nearest;
+                scrollback[i].FilterMode = Renderable.Filter.Point;
             }
             airshipSelector.Show();
 
@@ -404,7 +404,7 @@ namespace Fly
             noteText.Origin = Vector2.Zero;
             noteText.Text = "Congratulations!\n\nYou've completed the 13 missions\n(out of eventually 20+) in our \nalpha build.\n\nThanks for playing, we hope you\nhad an explosively good time!\n\nNow try out local multiplayer\nwith a friend or against the AI!";
             noteText.Visible = note.Visible;
-            noteText.RenderMode = Culler.RenderMode.ScreenCenter;
+            noteText.RenderMode = Culler.RenderMode.ScreenSpace;
             noteText.Z = note.Z + 0.001f;
 
             back.Color = Color.Black;
@@ -531,7 +531,7 @@ namespace Fly
                     levels[selectedLevel].position + new Vector2(0, 25));
 
                 if(GamePad.GetState(PlayerIndex.One).IsConnected)
-                    levelInfo.GetElementByName("button").SetTexture(Game1.GetImageForButton(Buttons.A, InputDevice.One));
+                    levelInfo.GetElementByName("button").SetTexture(Game1.GetImageForButton(Buttons.A, InputDevice.GamePad1));
                 else
                     levelInfo.GetElementByName("button").SetTexture(Game1.GetImageForButton(Buttons.A, InputDevice.Keyboard));
 

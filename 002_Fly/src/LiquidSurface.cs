@@ -384,7 +384,7 @@ namespace Fly
 					lava[i].Size = new Vector2(Vector2.Distance(v1, v2) * (1 / widthMod) * 1.1f, height);
 					lava[i].Position = v1 + new Vector2(0, height * 0.5f);
 					lava[i].Z = Terrain.BaseZ + 0.1f + (i * 0.001f) + zMod;
-					lava[i].BlendMode = BlendMode.Add;
+					lava[i].BlendMode = BlendMode.Additive;
 					lava[i].Color = color;
 					Vector2 dirVec = v2 - v1;
 					lava[i].Rotation = (float)Math.Atan2(dirVec.Y, dirVec.X);

@@ -18,7 +18,7 @@ namespace Fly
             splitter = new Sprite("whitepixel", cm);
             splitter.Z = 0.95f;
             splitter.Size = new Vector2(1280, 5);
-            splitter.RenderMode = Culler.RenderMode.OverHUD;
+            splitter.RenderMode = Culler.RenderMode.ScreenSpace;
             splitter.Color = Color.Black;
             splitter.Position = new Vector2(640, 400);
 

@@ -119,7 +119,7 @@ namespace Fly
                         Vector2 dir = new Vector2((float)Game1.Rand.NextDouble()-0.5f,(float)Game1.Rand.NextDouble()-0.5f);
                         dir *= (50-size)* (Game1.RandMinMax(10,25)) * (1+animTime);
                         byte v = (byte)(Game1.RandMinMax(0,1) * 50);
-                        DebrisManager.AddDebris(new Vector2(Game1.RandMinMax(minPos.X, maxPos.X), Game1.RandMinMax(minPos.Y, maxPos.Y)), dir, size,new Color(v,v,v,255));
+                        DebrisManager.AddDebris(new Vector2(Game1.RandMinMax(minPos.X, maxPos.X), Game1.RandMinMax(minPos.Y, maxPos.Y)), dir, size,new Color((int)v,v,v,255));
                     }
 
                 }

@@ -26,7 +26,7 @@ namespace Fly
             {
                 layers[i] = new Sprite();
                 layers[i].Scale = Vector2.Zero;
-                layers[i].RenderMode = Culler.RenderMode.StaticTop;
+                layers[i].RenderMode = Culler.RenderMode.ScreenSpace;
             }
 
             fader.SetTexture("UI/Global/squareblur");
@@ -96,7 +96,7 @@ namespace Fly
                 terrain.Origin = new Vector2(.5f, .5f);
             terrain.Z = .6f;
             terrain.Position = p;
-            terrain.RenderMode = Culler.RenderMode.StaticTop;
+            terrain.RenderMode = Culler.RenderMode.ScreenSpace;
 
             Vector2 worldSize = new Vector2(2048, 1024) * new Vector2(scale);
 
@@ -104,7 +104,7 @@ namespace Fly
             fader.Origin = new Vector2(.5f, .5f);
             fader.Z = terrain.Z - .0001f;
             fader.Position = p;
-            fader.RenderMode = Culler.RenderMode.StaticTop;
+            fader.RenderMode = Culler.RenderMode.ScreenSpace;
 
             for (int i = 0; i < info.layerImageNames.Count && i < layers.Length; i++)
             {

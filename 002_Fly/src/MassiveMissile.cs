@@ -58,7 +58,7 @@ namespace Fly
             ownerID = o;
             renderable = new Sprite(texture);
             renderable.Show();
-            BBox = renderable.BoundingBox.Scale( new Vector3(0.7f, 0.7f, 1f) );
+            BBox = MoreMath.Scale(renderable.BoundingBox, new Vector3(0.7f, 0.7f, 1f));
             trail = GEffect.LoadEffectFromFile("Content/Effects/shottrail.txt", Game1.content);
 
             rocketLoop = SoundMgr.GetInstance("Sound/rocketloop");

@@ -27,12 +27,12 @@ namespace Fly
 
             targetUI = new BuildingTargetUI();
 
-            BBox = renderable.BoundingBox.Scale( new Vector3(0.9f, 0.9f, 1f) );
+            BBox = MoreMath.Scale(renderable.BoundingBox, new Vector3(0.9f, 0.9f, 1f));
         }
 
         public override void Init()
         {
-            Build();
+            Build(maxBuildTime);
             // The silo starts fully built and ready to launch with no cooldown.
             currCoolDownTime = 0;
 

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 
 namespace Fly
 {
@@ -76,8 +74,8 @@ namespace Fly
             {
                 Unit u = objs[i] as Unit;
                 // Workers and units of the mine owner never trigger it, and only units in the
-                // Normal state count.
-                if (u.owner != playerID && u.unitState == GameObj.State.Normal && !u.IsType(CannonObjType.Worker))
+                // Alive state count.
+                if (u.owner != playerID && u.unitState == Unit.UnitState.Alive && !u.IsType(CannonObjType.Worker))
                 {
                     // Every matching unit in range takes 100 damage, and each one plays the effect
                     // again in the same frame.

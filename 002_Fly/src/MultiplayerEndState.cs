@@ -59,7 +59,7 @@ namespace Fly
             : base(content)
         {
             winnerSparkle = new Sprite();
-            winnerSparkle.RenderMode = Culler.RenderMode.AlwaysRender;
+            winnerSparkle.RenderMode = Culler.RenderMode.ScreenSpace;
             winnerSparkle.BlendMode = BlendMode.Additive;
             winnerSparkle.Z = 0.8f;
             endSheet = UIManager.Load("Content/UI/EndRound/multiplayerendround.xml", content, null);
@@ -248,7 +248,7 @@ namespace Fly
                         if (i * delta > totalPlaybackTime)
                             continue;
 
-                        if (t == BattleRecorder.Event.Type.Cost)
+                        if (t == BattleRecorder.Event.Type.MoneySpent)
                         {
                             // attacker must be 0 or 1, because it indexes both stats and sheet.
                             stats[attacker].costCounter += events[i].amount;

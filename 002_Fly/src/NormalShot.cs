@@ -2,10 +2,8 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 
 namespace Fly
 {
@@ -71,9 +69,9 @@ namespace Fly
             }
             // Damage is taken from the owner's slot only when the owner is mapped; otherwise the
             // earlier Damage value stays.
-            if (PlayerMap.ContainsKey(owner))
+            if (Structure.PlayerMap.ContainsKey(owner))
             {
-                Slot s = PlayerMap[owner].FindSlotByName("Missile");
+                Slot s = Structure.PlayerMap[owner].FindSlotByName("Missile");
                 Damage = s.GetAttack(shotLevel);
             }
 

@@ -39,7 +39,7 @@ namespace Fly
             container = startMenu.GetElementByName("ButtonContainer");
 
             back = new Sprite("whitepixel");
-            back.RenderMode = Culler.RenderMode.StaticTop;
+            back.RenderMode = Culler.RenderMode.ScreenSpace;
             back.Z = .899f;
             back.Origin = Vector2.Zero;
         }

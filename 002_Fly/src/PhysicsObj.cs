@@ -74,12 +74,12 @@ namespace Fly
             if (frameCount % updateEveryNFrame == 0)
             {
                 velocity += gravity * delta;
-                Vector2 nextPosition = position + velocity * delta;
+                Vector2 nextPosition = Position + velocity * delta;
 
                 Vector2 surfacePoint;
-                if (!Terrain.LinearCast(position, nextPosition, out surfacePoint))
+                if (!Terrain.LinearCast(Position, nextPosition, out surfacePoint))
                 {
-                    position = nextPosition;
+                    Position = nextPosition;
                 }
                 else if (velLengthSquared > 256)
                 {
@@ -98,9 +98,9 @@ namespace Fly
             }
             else
             {
-                Vector2 nextPosition = position + velocity * delta;
+                Vector2 nextPosition = Position + velocity * delta;
 
-                position = nextPosition;
+                Position = nextPosition;
                 velocity += gravity * delta;
 
             }

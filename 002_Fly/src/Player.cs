@@ -229,14 +229,14 @@ namespace Fly
 					if( selectedStructure != null && !selectedStructure.Delete )
 					{
 						selectedStructure.Deselect();
-						if( InputDevice == InputDevice.INPUT_DEVICE_KEYBOARD )
+						if( InputDevice == InputDevice.Keyboard )
 						{
 							Game1.input.SetMouseWorldPos( outsideMousePos );
 						}
 					}
 					selectedStructure = value;
 					if( selectedStructure != null ){
-						if( InputDevice == InputDevice.INPUT_DEVICE_KEYBOARD )
+						if( InputDevice == InputDevice.Keyboard )
 						{
 							outsideMousePos = Game1.input.GetMouseWorldPos();
 						}
@@ -416,7 +416,7 @@ namespace Fly
 					// stays at the sentinel.
 					for(int a = 0; a < (1024 / num); a++)
 					{
-						bool hit = Terrain.LinearCast(pos, pos + new Vector2(0, num), ref contact);
+						bool hit = Terrain.LinearCast(pos, pos + new Vector2(0, num), out contact);
 						if(hit)
 						{
 							float dist = Vector2.DistanceSquared(contact, commander.Position);
@@ -480,7 +480,7 @@ namespace Fly
 			// each frame. Its owner ID is also reasserted every frame.
 			defaultTerritory.PlayerID = ID;
 			Vector2 startPosition = Vector2.Zero;
-			Terrain.LinearCastAccurate( StartPosition, StartPosition + new Vector2(0, 1024), ref startPosition );
+			Terrain.LinearCastAccurate( StartPosition, StartPosition + new Vector2(0, 1024), out startPosition );
 			defaultTerritory.Position = startPosition;
 
 			buildUI.Update(delta);
@@ -675,7 +675,7 @@ namespace Fly
 				}
 				else
 				{
-					if ( inputDevice == InputDevice.INPUT_DEVICE_KEYBOARD )
+					if ( inputDevice == InputDevice.Keyboard )
 					{
 						cursorArms[a].Position = mouseDest;
 						cursorArms[a].Scale = Vector2.Lerp( cursorArms[a].Scale, new Vector2( .75f, .75f ), delta * 10 );
@@ -687,7 +687,7 @@ namespace Fly
 					}
 					cursorArms[a].Rotation = a * MoreMath.PI * .5f + totalTime * 2;
 				}
-				if ( slotToFire != null && inputDevice != InputDevice.INPUT_DEVICE_KEYBOARD )
+				if ( slotToFire != null && inputDevice != InputDevice.Keyboard )
 				{
 					cursorArms[a].Scale = Vector2.Zero;
 				}
@@ -784,7 +784,7 @@ namespace Fly
 					}
 					if(slotToFire.key == Structure.Key.ReloadBalloon)
 					{
-						aoeRing.Color = new Color(255, 255, 100, aoeRing.Alpha);
+						aoeRing.Color = new Color(255, 255, 100, (int)aoeRing.Alpha);
 						aoeRing.Size = Vector2.Lerp(aoeRing.Size, new Vector2(ContourUI.buildWidth * 2.5f * 2), delta * 20);
 						
 					}
@@ -836,13 +836,13 @@ namespace Fly
 		
 		void UpdateProgressUI(float delta)
 		{
-			progressText.RenderMode = Culler.RenderMode.RENDER_MODE_ALWAYS_RENDER;
+			progressText.RenderMode = Culler.RenderMode.ScreenSpace;
 			progressText.Origin = new Vector2(.5f, .5f);
 			progressText.Color = Color.White;
 			progressText.DropShadowDist = 2.0f;
 			progressText.Z = 0.1f;
 			progressBack.Z = 0f;
-			progressBack.RenderMode = Culler.RenderMode.RENDER_MODE_ALWAYS_RENDER;
+			progressBack.RenderMode = Culler.RenderMode.ScreenSpace;
 			progressBack.Scale = new Vector2(1.0f, 1.0f);
 			progressBack.Origin = new Vector2(.5f, .5f);
 			progressText.DropShadowColor = Color.Black;
@@ -1319,7 +1319,7 @@ namespace Fly
                     return 0;
             }
         }
-        public void PlaySound( string sound, float volume, float pitch, float pan )
+        public void PlaySound( string sound, float volume, float pitch = 0f, float pan = 0f )
         {
             if ( this.PlaySounds )
                 SoundMgr.PlaySound( sound, volume, pitch, pan );
@@ -1683,7 +1683,7 @@ namespace Fly
 			
 			if(!inputEnabled || ai != null)
 				return;
-			if(buildUI.Visible && inputDevice == InputDevice.INPUT_DEVICE_KEYBOARD)
+			if(buildUI.Visible && inputDevice == InputDevice.Keyboard)
 				buildUI.SetSelection(Game1.input.GetMousePos());
 			
 			if ( SelectedStructure == null && commander != null )
@@ -1693,7 +1693,7 @@ namespace Fly
 				//use mouse move, or controller stick moving to determine commander motion
 				if(ai == null)
 				{
-					if ( inputDevice == InputDevice.INPUT_DEVICE_KEYBOARD )
+					if ( inputDevice == InputDevice.Keyboard )
 					{
 						mouseDest = Game1.input.GetMouseWorldPos();
 						// The commander is steered toward the mouse, measured from a point 80

@@ -39,7 +39,7 @@ namespace Fly
 
 			
 			buildPopFlinger = new Sprite("UI/Global/building");
-			buildPopFlinger.RenderMode = Culler.RenderMode.DisableCull;
+			buildPopFlinger.RenderMode = Culler.RenderMode.ScreenSpace;
 			buildPopFlinger.Z = 0.85f;
 		}
 
@@ -277,7 +277,7 @@ namespace Fly
             {
                 costAlert = new TextSprite();
                 costAlert.SetFont("SoupOfJustice25", Game1.content);
-                costAlert.RenderMode = Culler.RenderMode.DisableCull;
+                costAlert.RenderMode = Culler.RenderMode.ScreenSpace;
                 costAlert.Show();
                 costAlert.Alpha = 0;
                 costAlert.Z = 0.8f;

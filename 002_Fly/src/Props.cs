@@ -175,7 +175,7 @@ namespace Fly
         {
             if ((renderable as Sprite).FPS > 0)
             {
-                (renderable as Sprite).PlayMode = Sprite.SpritePlayMode.Loop;
+                (renderable as Sprite).PlayMode = Sprite.SpritePlayMode.Forward;
                 (renderable as Sprite).Update(delta);
             }
             if (light.dropOffFactor > 0)

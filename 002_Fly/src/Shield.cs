@@ -195,7 +195,7 @@ namespace Fly
                 {
                     // Rim radius shifts by 9 per index relative to hitsAbsorbed: after one hit,
                     // rim 1 sits at currRadius and rim 2 at currRadius minus 9.
-                    rims[i].Update(currAngleSpread, currRadius - ((i - this.hitsAbsorbed) * 9), shieldDir, renderable, delta, new Color(255, 255, 255, fadeIn));
+                    rims[i].Update(currAngleSpread, currRadius - ((i - this.hitsAbsorbed) * 9), shieldDir, renderable, delta, new Color(255, 255, 255, (int)fadeIn));
                 }
             }
 
@@ -443,7 +443,7 @@ namespace Fly
                 {
                     if (IsActive())
                     {
-                        if (obj.IsType(CannonObjType.Shot) && ((Shot)obj).ShotState == Shot.State.IsFlying)
+                        if (obj.IsType(CannonObjType.Shot) && ((Shot)obj).ShotState == Shot.State.Firing)
                         {
                             if (obj.IsType(CannonObjType.RollingShot))
                             {

@@ -170,7 +170,7 @@ namespace Fly
 			dir.Normalize();
 
 			DebugDraw.DrawLine(Renderable.Center + dir * -Renderable.Size.X * 0.5f, Renderable.Center + dir * Renderable.Size.X * 0.5f, Color.Green);
-			if (Terrain.LinearCast(Renderable.Center + dir * -Renderable.Size.X * 0.5f, Renderable.Center + dir * Renderable.Size.X * 0.5f, ref end))
+			if (Terrain.LinearCast(Renderable.Center + dir * -Renderable.Size.X * 0.5f, Renderable.Center + dir * Renderable.Size.X * 0.5f, out end))
 			{
 				float size = Renderable.Size.X / 2;
 				BoundingBox test = new BoundingBox(new Vector3(end - new Vector2(size), 0), new Vector3(end + new Vector2(size), 0));

@@ -266,7 +266,7 @@ namespace Fly
 
             // Damage uses the definition slot's attack for this level, so DefinitionSlot must be
             // set before any explosion.
-            Shot.DoDamageToGameObjects(pos, blast, this.owner, this.DefinitionSlot.GetAttack(this.level), false);
+            Shot.DoDamageToGameObjects(pos, blast, this.owner, this.DefinitionSlot.GetAttack(this.level), false, true);
 
 
 			Delete = true;
@@ -302,7 +302,7 @@ namespace Fly
                 if (obj.IsType(CannonObjType.Structure))
                 {
                     Structure s = obj as Structure;
-                    if (s.GetPlayer() != null && s.GetPlayer().ID != this.Owner)
+                    if (s.GetPlayer() != null && s.GetPlayer().ID != this.owner)
                     {
                         DebugDraw.DrawLine(obj.Position, this.Center, Color.White);
                         float dist = Vector2.Distance(obj.Position, this.renderable.Center + this.renderable.Size * new Vector2(0, 0.45f));

@@ -341,7 +341,7 @@ namespace Fly
                 // Bit is a struct, so the array must be indexed directly; copying an element to a
                 // local would change only the copy.
                 flingers[i].image = new Sprite();
-                flingers[i].image.RenderMode = Culler.RenderMode.Static;
+                flingers[i].image.RenderMode = Culler.RenderMode.ScreenSpace;
             }
         }
         public void AddFlinger(string texture, Vector2 worldPosStart, Vector2 screenPosEnd, Vector2 size, float delay)

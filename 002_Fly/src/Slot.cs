@@ -31,7 +31,7 @@ namespace Fly
         /// Only the base level cost is scaled by costMod; upgrade levels 1 and 2 always return the
         /// raw tuning cost. Level must be 0 to 2, as each array holds three tiers.
         /// </summary>
-        public float GetCost(int level)
+        public float GetCost(int level = 0)
         {
             if (level ==0)
                 return def.costs[level] * costMod;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Common;
 
 namespace Fly
 {
@@ -454,7 +453,7 @@ namespace Fly
             if (DoGravity)
             {
                 //move the structure down into the ground from outside
-                if (Terrain.LinearCastAccurate(Position + new Vector2(0, -5), Position + new Vector2(0, 100), ref colPoint))
+                if (Terrain.LinearCastAccurate(Position + new Vector2(0, -5), Position + new Vector2(0, 100), out colPoint))
                 {
                     Position = colPoint;
                 }
@@ -710,7 +709,7 @@ namespace Fly
             
 
             selectionFlasher.Alpha = (byte)MoreMath.Lerp(selectionFlasher.Alpha, 0, delta * 10);
-            selectionFlasher.BlendMode = BlendMode.Add;
+            selectionFlasher.BlendMode = BlendMode.Additive;
             selectionFlasher.SetTexture((renderable as Sprite).TextureName);
             selectionFlasher.Z = renderable.Z + 0.00011f;
             selectionFlasher.Position = renderable.Position;
@@ -728,7 +727,7 @@ namespace Fly
             }
 
             damageFlasher.Alpha = (byte)MoreMath.Lerp(damageFlasher.Alpha, 0, delta * 15);
-            damageFlasher.BlendMode = BlendMode.Add;
+            damageFlasher.BlendMode = BlendMode.Additive;
             damageFlasher.SetTexture((renderable as Sprite).TextureName);
             damageFlasher.Z = renderable.Z + 0.0001f;
             damageFlasher.Position = renderable.Position;
@@ -787,7 +786,7 @@ namespace Fly
                 // Fall damage accumulates at 10·multiplier per second while the multiplier grows
                 // by 1 per second, so longer falls hurt quadratically. For example, 1 s of falling
                 // gives about 15 damage.
-                if (Terrain.LinearCast(Position, Position + new Vector2(0, 5), ref colPoint) == false)
+                if (Terrain.LinearCast(Position, Position + new Vector2(0, 5), out colPoint) == false)
                 {
                     Position += new Vector2(0, 120) * delta;
                     fallMultiplier += (delta * 1.0f);
@@ -1305,7 +1304,7 @@ namespace Fly
             for (int i = 0; i < buffs.Count; i++)
             {
                 Buff b = buffs.GetBuff(i);
-                if (b.type == Buff.Type.CooldownTime)
+                if (b.type == Buff.Type.Cooldown)
                 {
                     coolDownMod += b.value;
                 }

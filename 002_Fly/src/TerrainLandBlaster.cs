@@ -68,7 +68,7 @@ namespace Fly
 						// reversed speed.
 						vel *= (50 - size) * Game1.RandMinMax(10, 25);
 						byte c = (byte)(Game1.RandMinMax(0, 1) * 50);
-						DebrisManager.AddDebris(new Vector2(Game1.RandMinMax(start.X, end.X), Game1.RandMinMax(start.Y, end.Y)), vel, size, new Color(c, c, c, 255));
+						DebrisManager.AddDebris(new Vector2(Game1.RandMinMax(start.X, end.X), Game1.RandMinMax(start.Y, end.Y)), vel, size, new Color((int)c, c, c, 255));
 					}
 				}
 			}

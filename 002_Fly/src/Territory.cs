@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.GamerServices;
 
 namespace Fly
 {
@@ -133,7 +132,7 @@ namespace Fly
 				if (Structure.PlayerMap.TryGetValue(flashWithPlayer, out flashPlayer))
 				{
 					Color transColor = Color.Lerp(new Color(0, 0, 0, 0),
-						new Color(flashPlayer.Color.R, flashPlayer.Color.G, flashPlayer.Color.B, 75), (float)(1 + Math.Sin(totalTime * 10)) / 2);
+						new Color((int)flashPlayer.Color.R, flashPlayer.Color.G, flashPlayer.Color.B, 75), (float)(1 + Math.Sin(totalTime * 10)) / 2);
 					renderable.Color = transColor;
 				}
 			}

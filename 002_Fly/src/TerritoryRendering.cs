@@ -55,7 +55,7 @@ namespace Fly
                     // the glow extends past the edge.
                     territories[i].Renderable.Size = new Vector2((territories[i] as Territory).Radius * 2.69f);
                     territories[i].Renderable.BlendMode = BlendMode.Additive;
-                    territories[i].Renderable.RenderMode = Culler.RenderMode.World;
+                    territories[i].Renderable.RenderMode = Culler.RenderMode.WorldSpace;
                     territories[i].Renderable.Render(renderer);
                 }
             }
@@ -89,7 +89,7 @@ namespace Fly
                     territories[i].Renderable.Color = new Color(0, 0, 0, 255);
                     (territories[i].Renderable as Sprite).SetTexture("largecircle");
                     territories[i].Renderable.Size = new Vector2((territories[i] as Territory).Radius * 2f - 2);
-                    territories[i].Renderable.BlendMode = BlendMode.Subtractive;
+                    territories[i].Renderable.BlendMode = BlendMode.Subtract;
                     territories[i].Renderable.Render(renderer);
                 }
             }
@@ -98,8 +98,8 @@ namespace Fly
 
 
             territoryViewOutline[player].Texture = territoryTargetOutline[player];
-            territoryViewOutline[player].BlendMode = BlendMode.AlphaNormal;
-            territoryViewOutline[player].RenderMode = Culler.RenderMode.Screen;
+            territoryViewOutline[player].BlendMode = BlendMode.AlphaBlend;
+            territoryViewOutline[player].RenderMode = Culler.RenderMode.WorldSpace;
             // The outline sits just above the fill; the per-player offset of .001 keeps the two
             // players apart.
             territoryViewOutline[player].Z = Terrain.BaseZ - .2f + .001f * player + .00001f;
@@ -151,7 +151,7 @@ namespace Fly
                     territories[i].Renderable.Size = new Vector2((territories[i] as Territory).Radius * 2.26f);
                     // The subtractive blob of 2.26 times radius darkens the fill toward its
                     // centre, leaving a brighter rim.
-                    territories[i].Renderable.BlendMode = BlendMode.Subtractive;
+                    territories[i].Renderable.BlendMode = BlendMode.Subtract;
                     territories[i].Renderable.Render(renderer);
                 }
             }
@@ -160,8 +160,8 @@ namespace Fly
 
 
             territoryView[player].Texture = territoryTarget[player];
-            territoryView[player].BlendMode = BlendMode.AlphaNormal;
-            territoryView[player].RenderMode = Culler.RenderMode.Screen;
+            territoryView[player].BlendMode = BlendMode.AlphaBlend;
+            territoryView[player].RenderMode = Culler.RenderMode.WorldSpace;
             territoryView[player].Z = Terrain.BaseZ - .2f + .001f * player;
             territoryView[player].Alpha = 225;
             territoryView[player].Visible = RenderTerritory;

@@ -48,7 +48,7 @@ namespace Fly
                         
                         Sprite s = new Sprite();
                         s.SetTexture(file,content);
-                        s.RenderMode = Culler.RenderMode.Font;
+                        s.RenderMode = Culler.RenderMode.ScreenSpace;
                         // Initial layout is 12 per row, but the Position setter re-lays them 6 per
                         // row; the index counts every file, so skipped files leave gaps.
                         s.Position = new Vector2(10 + (i % 12) * 32, 10 + (i / 12) * 32);
@@ -73,7 +73,7 @@ namespace Fly
             back.Scale = new Vector2(500, 500);
             back.Color = new Color(50, 50, 50, 200);
             back.Origin = new Vector2(0, 0);
-            back.RenderMode = Culler.RenderMode.Font;
+            back.RenderMode = Culler.RenderMode.ScreenSpace;
 
             
         }

@@ -246,7 +246,7 @@ namespace Fly
                localLockText.Origin = new Vector2(1.0f, 0.0f);
                localLockText.Position = options.SelectedOptionPos() + new Vector2(-50, 20);
                localLockText.Z = 1.0f;
-               localLockText.RenderMode = Culler.RenderMode.Screen;
+               localLockText.RenderMode = Culler.RenderMode.ScreenSpace;
                // The note shows on Local Multiplayer only while it is locked, and always on Net
                // Multiplayer.
                if ((!SavedData.IsMultiplayerUnlocked() && selected == "Local Multiplayer") || selected == "Net Multiplayer")
@@ -352,7 +352,7 @@ namespace Fly
             Structure.PlayerMap.Add(0, menuPlayer);
          }
 
-         menuPlayer.InputDevice = InputDevice.Human1; // Input for the commanders will be mouse travel.
+         menuPlayer.InputDevice = InputDevice.Mouse; // Input for the commanders will be mouse travel.
          menuPlayer.HideAllUI();
          // The menu needs an AirCommander; any other commander is deleted and replaced.
          if (!(menuPlayer.commander is AirCommander) && menuPlayer.commander != null)

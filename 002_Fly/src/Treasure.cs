@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
 
-using jalvonix_engine.Textures;
 namespace Fly
 {
     /// <summary>

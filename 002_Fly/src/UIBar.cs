@@ -46,20 +46,20 @@ namespace Fly
 		{
 			fillColor = fill;
 			showProgress = new Sprite("UI/Meter/fill_grey_02", Game1.content);
-			showProgress.RenderMode = Culler.RenderMode.AlwaysRender;
+			showProgress.RenderMode = Culler.RenderMode.ScreenSpace;
 			lifeBar = new Sprite("UI/Meter/fill_grey_02", Game1.content);
-			lifeBar.RenderMode = Culler.RenderMode.AlwaysRender;
+			lifeBar.RenderMode = Culler.RenderMode.ScreenSpace;
 			lifeBarBack = new Sprite("UI/Meter/meter_bg_02", Game1.content);
 			lifeBarBack.Size = new Vector2(50, 18);
-			lifeBarBack.RenderMode = Culler.RenderMode.AlwaysRender;
+			lifeBarBack.RenderMode = Culler.RenderMode.ScreenSpace;
 			leftcap = new Sprite("UI/Meter/fill_grey_01", Game1.content);
-			leftcap.RenderMode = Culler.RenderMode.AlwaysRender;
+			leftcap.RenderMode = Culler.RenderMode.ScreenSpace;
 			rightbackcap = new Sprite("UI/Meter/meter_bg_03", Game1.content);
-			rightbackcap.RenderMode = Culler.RenderMode.AlwaysRender;
+			rightbackcap.RenderMode = Culler.RenderMode.ScreenSpace;
 			leftbackcap = new Sprite("UI/Meter/meter_bg_01", Game1.content);
-			leftbackcap.RenderMode = Culler.RenderMode.AlwaysRender;
+			leftbackcap.RenderMode = Culler.RenderMode.ScreenSpace;
 			rightcap = new Sprite("UI/Meter/fill_grey_03", Game1.content);
-			rightcap.RenderMode = Culler.RenderMode.AlwaysRender;
+			rightcap.RenderMode = Culler.RenderMode.ScreenSpace;
 			
 			
 			for (int i = 0; i < splitters.Length; i++)

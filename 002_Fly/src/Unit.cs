@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
-using C3.XNA;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 
@@ -288,8 +287,8 @@ namespace Fly
                             }
                         }
 
-                        DebugDraw.DrawCircle(Position, 2.0f, Color.Red, Vector2.Zero);
-                        DebugDraw.DrawCircle(Position, 4.0f, Color.Red, Vector2.Zero);
+                        DebugDraw.DrawCircle(Position, 2.0f, Color.Red);
+                        DebugDraw.DrawCircle(Position, 4.0f, Color.Red);
 
                         if (bridge != null)
                         {
@@ -304,7 +303,7 @@ namespace Fly
                         if (target != null)
                         {
                             targetPos = target.Position;
-                            DebugDraw.DrawBox(target.BBox, Color.Yellow, Vector2.Zero);
+                            DebugDraw.DrawBox(target.BBox, Color.Yellow);
                         }
 
                         if (!doMovement)
@@ -620,7 +619,7 @@ namespace Fly
                         {
                             byte a = shadow.Alpha;
                             a = (byte)MoreMath.Lerp(a, 200, delta * 8);
-                            shadow.Color = new Color(0, 0, 0, a);
+                            shadow.Color = new Color(0, 0, 0, (int)a);
 
                             shadow.Position = renderable.Center;
                             shadow.Z = renderable.Z - 0.00001f;

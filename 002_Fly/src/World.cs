@@ -380,7 +380,7 @@ namespace Fly
             (renderable as Sprite).Scale = new Vector2(2048, 1024);
             (renderable as Sprite).Alpha = 0;
 
-            BBox = VectorExtension.SpriteBoundingBox(renderable as Sprite);
+            BBox = renderable.BoundingBox;
 
             if (lava == null)
             {

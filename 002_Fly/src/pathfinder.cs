@@ -105,6 +105,28 @@ namespace Fly
             n.passable = true;
         }
 
+        /// <summary>
+        /// Refreshes the passable flag of count cells, going on from the cell where the last call
+        /// stopped and wrapping round the grid, so terrain changes reach the grid a few cells at a
+        /// time.
+        /// </summary>
+        public void RefreshGrid(int count)
+        {
+            if (!gridInit)
+                return;
+            for (int i = 0; i < count; i++)
+            {
+                Node n = pathGrid[currRefreshX, currRefreshY];
+                UpdatePassable(ref n);
+                currRefreshX++;
+                if (currRefreshX >= numCellsAcross)
+                {
+                    currRefreshX = 0;
+                    currRefreshY = (currRefreshY + 1) % numCellsDown;
+                }
+            }
+        }
+
         public static void Dispose()
         {
         }

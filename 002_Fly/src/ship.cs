@@ -5,7 +5,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 #endregion
 
 namespace Fly
@@ -153,7 +152,7 @@ namespace Fly
             hubcap.Z = wheel.Z + .0001f;
 
 
-            if (Input.Keyboard.GetState().IsKeyDown(Keys.Y))
+            if (Keyboard.GetState().IsKeyDown(Keys.Y))
             {
                 wheelDamaged = true;
             }
@@ -258,7 +257,7 @@ namespace Fly
             {
                 Vector2 newPos = new Vector2(490, 0);
                 this.missilePos = new Vector2(newPos.X, this.Position.Y + 200);
-                Terrain.LinearCastAccurate(this.Position + newPos, this.Position + newPos + new Vector2(0, 512), ref this.missilePos);
+                Terrain.LinearCastAccurate(this.Position + newPos, this.Position + newPos + new Vector2(0, 512), out this.missilePos);
 
                 Structure sl = Structure.BuildFromSlot(this.player.FindSlotByKey(Structure.Key.MissileTower), this.player.ID);
                 sl.Build(5000);

@@ -1,7 +1,5 @@
 using Microsoft.Xna.Framework;
 
-using GameLib;
-using GameLib.Input;
 
 namespace Fly.Campaign
 {

@@ -84,7 +84,7 @@ namespace Fly.Campaign
             cowboy.AutoGoldMod = 1;
             minionette.AutoGoldMod = 1;
 
-            AIPlayer minionetteAI = minionette.ai;
+            AI minionetteAI = minionette.ai;
 
             base.UpdateScript(delta);
         }

@@ -50,7 +50,7 @@ namespace Fly.Campaign
             var enemyplayer = Structure.PlayerMap[1];
             var cam = ViewContext.Active.camera;
 
-            if (stage == DIALOG1)
+            if (stage == 2)
             {
                 if (frostIntro == null)
                 {

@@ -6,8 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 
 namespace Fly.Campaign
 {
@@ -281,7 +279,7 @@ namespace Fly.Campaign
                lastChargeTime = (playerCannon as CannonTower).ChargeTime;
             }
 
-            if (!moved && playah.InputDevice == BouncyArrow.Device.Keyboard)
+            if (!moved && playah.InputDevice == InputDevice.Keyboard)
             {
                arrowkeys.Visible = playerCannon.Renderable.Visible;
                arrowkeys.Position = playerCannon.Renderable.Center + new Vector2(0, -1) * playerCannon.Renderable.Size;
@@ -316,7 +314,7 @@ namespace Fly.Campaign
 
                // Casts straight down at X 550 to find the ground, so the arrow points at the
                // surface near the enemy mine.
-               Terrain.LinearCastAccurate(new Vector2(550, 300), new Vector2(550, 800), ref allButOnePos);
+               Terrain.LinearCastAccurate(new Vector2(550, 300), new Vector2(550, 800), out allButOnePos);
 
                PointArrowAt(allButOnePos, BouncyArrow.Direction.Right);
             }
@@ -341,7 +339,7 @@ namespace Fly.Campaign
                   if (playah.SelectedStructure != null && playah.SelectedStructure.IsReady)
                   {
 
-                     if (playah.InputDevice == BouncyArrow.Device.Keyboard)
+                     if (playah.InputDevice == InputDevice.Keyboard)
                      {
                         goalShower.ShowGoal("Aim at the mine with W,A,S,D, keys");
                      }

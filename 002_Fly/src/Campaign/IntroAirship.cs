@@ -170,7 +170,7 @@ namespace Fly.Campaign
             campaignUI.GetElementByName("player2").GetElementByName("flag").Sprite.Alpha = 0;
             campaignUI.GetElementByName("vstext").Text = "Receives";
 
-            if (stage == DIALOG1)
+            if (stage == 2)
             {
                 // Null marks the first frame of this stage, so the dialogue lines are queued only
                 // once.
@@ -190,7 +190,7 @@ namespace Fly.Campaign
                     NextStage();
                 }
             }
-            else if (stage == RING)
+            else if (stage == 3)
             {
                 cam.SetDesiredZoom(1.2f);
                 // The ship is snapped back to its start point before the ready effect plays around
@@ -241,7 +241,7 @@ namespace Fly.Campaign
                 moved = true;
 
 
-            if (!moved && player.InputDevice == ButtonConfiguration.Keyboard)
+            if (!moved && player.InputDevice == InputDevice.Keyboard)
             {
                 arrowkeys.Visible = player.commander.Renderable.Visible;
                 arrowkeys.Position = player.commander.Renderable.Center + new Vector2(0, -1) * player.commander.Renderable.Size;

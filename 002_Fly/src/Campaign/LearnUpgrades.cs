@@ -235,7 +235,7 @@ namespace Fly.Campaign
                         // HQ is still level 0.
                         if (player.SelectedStructure != player.HQ && player.HQ.Level == 0 && player.SelectedStructure == null)
                         {
-                            if (player.InputDevice == InputDevice.PC)
+                            if (player.InputDevice == InputDevice.Keyboard)
                                 goalShower.ShowGoal("Use Spacebar to upgrade range and power!");
                             else
                                 goalShower.ShowGoal("Use Y to upgrade range and power!");
@@ -246,7 +246,7 @@ namespace Fly.Campaign
 
                         if (player.SelectedStructure == selected && selected != null)
                         {
-                            if (player.InputDevice == InputDevice.PC)
+                            if (player.InputDevice == InputDevice.Keyboard)
                                 goalShower.ShowGoal("Press Spacebar to upgrade!");
                             else
                                 goalShower.ShowGoal("Press Y to upgrade!");

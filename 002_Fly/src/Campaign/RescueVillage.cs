@@ -2,10 +2,8 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Media;
 
 namespace Fly.Campaign
 {
@@ -38,9 +36,9 @@ namespace Fly.Campaign
         }
         public override void Init()
         {
-            Player pl = PlayerMap[1];
+            Player pl = Structure.PlayerMap[1];
             pl.Character = CharacterSelectUI.GetCharacter("Minion");
-            pl.ai = new AI(PlayerMap[1], PlayerMap[0], WorldManager.world);
+            pl.ai = new AI(Structure.PlayerMap[1], Structure.PlayerMap[0], WorldManager.world);
             pl.ai.globalBehaviors.Add(new ActivateStructureBehavior(pl.ai));
             pl.ai.EnableAggression = true;
             pl.ai.Difficulty = 0;
@@ -51,10 +49,10 @@ namespace Fly.Campaign
             pl.commander.ID = 3;
             GOUpdater.RefreshGoIDMapFor(pl.commander);
 
-            PlayerMap[0].commander.Position = 
-                PlayerMap[0].HQ.Position + new Vector2(0, -250);
-            PlayerMap[0].commander.ID = 11;
-            GOUpdater.RefreshGoIDMapFor(PlayerMap[0].commander);
+            Structure.PlayerMap[0].commander.Position = 
+                Structure.PlayerMap[0].HQ.Position + new Vector2(0, -250);
+            Structure.PlayerMap[0].commander.ID = 11;
+            GOUpdater.RefreshGoIDMapFor(Structure.PlayerMap[0].commander);
 
             for (int i = 0; i < rain.Length; i++)
             {
@@ -76,8 +74,8 @@ namespace Fly.Campaign
         protected override bool UpdateIntro(float delta)
         {
             Camera c = ViewContext.Active.camera;
-            Player pl = PlayerMap[1];
-            Player enemy = PlayerMap[0];
+            Player pl = Structure.PlayerMap[1];
+            Player enemy = Structure.PlayerMap[0];
             switch (stage)
             {
                 case 2:
@@ -103,8 +101,8 @@ namespace Fly.Campaign
         }
         protected override void UpdateScript(float delta)
         {
-            Player pl = PlayerMap[0];
-            Player enemy = PlayerMap[1];
+            Player pl = Structure.PlayerMap[0];
+            Player enemy = Structure.PlayerMap[1];
             Camera c = ViewContext.Active.camera;
             AI ena = enemy.ai as AI;
                 pl.AutoGoldMod = 1.0f;

@@ -40,7 +40,7 @@ namespace Fly.Campaign
             totalTime += delta;
 
             bouncyArrow.Show();
-            bouncyArrow.RenderMode = Culler.RenderMode.Normal;
+            bouncyArrow.RenderMode = Culler.RenderMode.ScreenSpace;
             bouncyArrow.Origin = new Vector2(1, 0.5f);
             bouncyArrow.Z = 0.5f;
 
@@ -141,20 +141,20 @@ namespace Fly.Campaign
             textSpr = new TextSprite();
             textSpr.SetFont("SoupOfJustice50", Game1.content);
             textSpr.Z = 0.9f;
-            textSpr.RenderMode = Culler.RenderMode.Normal;
+            textSpr.RenderMode = Culler.RenderMode.ScreenSpace;
             textSpr.DropShadowColor = new Color(0, 0, 0, 255);
             textSpr.DropShadowDist = 2;
 
             textSprShadow = new TextSprite();
             textSprShadow.SetFont("SoupOfJustice50", Game1.content);
             textSprShadow.Z = 0.89f;
-            textSprShadow.RenderMode = Culler.RenderMode.Normal;
+            textSprShadow.RenderMode = Culler.RenderMode.ScreenSpace;
             textSprShadow.Color = Color.Black;
             textSpr.DropShadowColor = Color.Black;
             textSpr.DropShadowDist = 4;
 
             back = new Sprite("UI/Global/hint_text_bg2", Game1.content);
-            back.RenderMode = Culler.RenderMode.Normal;
+            back.RenderMode = Culler.RenderMode.ScreenSpace;
             back.Z = 0.8f;
         }
 
@@ -247,7 +247,7 @@ namespace Fly.Campaign
         {
             highlightFrame = new Sprite("UI/Global/highlight_big_card");
             highlightFrame.Z = 0.1f;
-            highlightFrame.RenderMode = Culler.RenderMode.Normal;
+            highlightFrame.RenderMode = Culler.RenderMode.ScreenSpace;
 
             highlightText = new TextSprite();
             highlightText.SetFont("SoupOfJustice50", Game1.content);
@@ -255,7 +255,7 @@ namespace Fly.Campaign
             highlightText.Origin = new Vector2(0.5f, 0);
             highlightText.DropShadowColor = Color.Black;
             highlightText.DropShadowDist = 1;
-            highlightText.RenderMode = Culler.RenderMode.Normal;
+            highlightText.RenderMode = Culler.RenderMode.ScreenSpace;
         }
 
         public void Update(float delta)

@@ -52,16 +52,16 @@ namespace Fly.Campaign
 
 			filter = new Sprite();
 			filter.SetTexture("UI/Global/whitepixel");
-			filter.FilterMode = Renderable.Filter.Add;
+			filter.BlendMode = BlendMode.Additive;
 			filter.Size = ViewContext.Active.camera.screenSize;
-			filter.RenderMode = Culler.RenderMode.NoRefraction;
+			filter.RenderMode = Culler.RenderMode.ScreenSpace;
 			filter.Z = 0.50f;
 
 			frame = new Sprite();
 			frame.SetTexture("UI/Global/fade_dark_frame");
 			frame.Size = ViewContext.Active.camera.screenSize - new Vector2(0, 50);
 			frame.Origin = Vector2.Zero;
-			frame.RenderMode = Culler.RenderMode.NoRefraction;
+			frame.RenderMode = Culler.RenderMode.ScreenSpace;
 			frame.Z = 0.6f;
 
 			campaignUI = UIManager.Load("content/UI/campaignUI.xml", Game1.content);
