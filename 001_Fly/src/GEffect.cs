@@ -666,7 +666,7 @@ namespace Fly
             FileInfo[] files = directoryInfo.GetFiles("*.*");
             for (int i = 0; i < files.Length; i++)
             {
-                int index = files[i].FullName.IndexOf("Content\\");
+                int index = files[i].FullName.IndexOf("Content" + Path.DirectorySeparatorChar);
                 var fileName = files[i].FullName;
                 fileName = fileName.Remove(0, index);
                 fileName = fileName.Replace("\\", "/");

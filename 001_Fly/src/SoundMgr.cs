@@ -40,10 +40,10 @@ namespace Fly
 				{
 					// Keeps only the part after "Content\" so the path is relative to the content
 					// root, then drops ".xnb" to get the asset name the content manager expects.
-					int contentStrIndex = soundFiles[i].FullName.IndexOf("Content\\");
+					int contentStrIndex = soundFiles[i].FullName.IndexOf("Content" + Path.DirectorySeparatorChar);
 					StringBuilder soundPath = new StringBuilder(512);
 					soundPath.Append(soundFiles[i].FullName);
-					soundPath.Remove(0, contentStrIndex + "Content\\".Length);
+					soundPath.Remove(0, contentStrIndex + ("Content" + Path.DirectorySeparatorChar).Length);
 					soundPath.Replace(".xnb", "");
 
 					SoundEffect tex = TSContentMgr.LoadSoundEffect(soundPath.ToString());

@@ -32,10 +32,10 @@ namespace Fly
                 try
                 {
                     var file = files[i];
-                    int index = file.FullName.IndexOf("Content\\");
+                    int index = file.FullName.IndexOf("Content" + Path.DirectorySeparatorChar);
                     StringBuilder name = new StringBuilder(512);
                     name.Append(file.FullName);
-                    name.Remove(0, index + "Content\\".Length);
+                    name.Remove(0, index + ("Content" + Path.DirectorySeparatorChar).Length);
                     name.Replace(".xnb", "");
 
                     // Load the resource and store it off in a lookup.
@@ -298,7 +298,7 @@ namespace Fly
             FileInfo[] files = directoryInfo.GetFiles("*.ss");
             for (int i = 0; i < files.Length; i++)
             {
-                int index = files[i].FullName.IndexOf("Content\\");
+                int index = files[i].FullName.IndexOf("Content" + Path.DirectorySeparatorChar);
                 var filename = files[i].FullName;
                 filename = filename.Remove(0, index);
 

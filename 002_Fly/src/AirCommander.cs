@@ -79,7 +79,7 @@ namespace Fly
             BBox = MoreMath.Scale(renderable.BoundingBox, new Vector3(0.7f, 0.7f, 1));
 
             resetCounterSpr = new TextSprite();
-            resetCounterSpr.SetFont("soupofjustice25",Game1.content);
+            resetCounterSpr.SetFont("SoupOfJustice25",Game1.content);
             resetCounterSpr.Show();
 
             string color = "blue";

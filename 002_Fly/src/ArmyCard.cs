@@ -65,7 +65,7 @@ namespace Fly
 
 			selector = new Sprite("UI/global/highlight_big_card", content);
 
-			ui = UIManager.Load("content/ui/ArmySelectScreen/SelectPanel", content);
+			ui = UIManager.Load("Content/UI/ArmySelectScreen/SelectPanel", content);
 			ui.ScreenPosition = new Vector2(playerID * 600, 0);
 
 			charMaxSize = ui.GetElementByName("char").Sprite.Size;
@@ -100,7 +100,7 @@ namespace Fly
 				}
 			}
 
-			UIElement small = UIManager.Load("content/UI/Global/building_card_med", content);
+			UIElement small = UIManager.Load("Content/UI/Global/building_card_med", content);
 			// Taken out of the top-level UI list because it is only a template; its copies live
 			// inside the panel.
 			UIManager.uis.Remove(small);
@@ -167,7 +167,7 @@ namespace Fly
 				}
 			}
 
-			UIElement origSizeConstrol = UIManager.Load("content/UI/Global/building_card", content);
+			UIElement origSizeConstrol = UIManager.Load("Content/UI/Global/building_card", content);
 			// Used only as a template and as the source of the building icon's size and position,
 			// so it is removed from the top-level UI list.
 			UIManager.uis.Remove(origSizeConstrol);

@@ -67,11 +67,11 @@ namespace Fly
         }
 		public ArmySelectState(ContentManager cm) : base(cm)
 		{
-            background = UIManager.Load("content/UI/ArmySelectScreen/ArmySelectScreen", content);
+            background = UIManager.Load("Content/UI/ArmySelectScreen/ArmySelectScreen", content);
             background.Hide();
             for (int i = 0; i < playerStatus.Length; ++i)
             {
-                playerStatus[i] = UIManager.Load("content/UI/playerstatus.xml", content);
+                playerStatus[i] = UIManager.Load("Content/UI/playerstatus.xml", content);
                 playerStatus[i].Hide();
             }
 

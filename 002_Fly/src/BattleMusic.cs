@@ -27,10 +27,10 @@ namespace Fly
 				string category = Files[i].Directory.Name;
 				// Assumes the full path contains "Content\"; if it does not, idx is -1 and only
 				// the first eight characters are removed, giving a wrong asset name.
-				int idx = Files[i].FullName.IndexOf("Content\\");
+				int idx = Files[i].FullName.IndexOf("Content" + Path.DirectorySeparatorChar);
 				StringBuilder sb = new StringBuilder(512);
 				sb.Append(Files[i].FullName);
-				sb.Remove(0, idx + ("Content\\").Length);
+				sb.Remove(0, idx + ("Content" + Path.DirectorySeparatorChar).Length);
 				sb.Replace(".xnb", "");
                 // Files that fail to load are skipped, so their key never enters musicMap and
                 // SetFade on that name does nothing.

@@ -33,12 +33,12 @@ namespace Fly
                 UIManager.UnLoad(buildUI);
                 buildUI = null;
             }
-            buildUI = UIManager.Load("content/ui/InGame/buildbuilding/buildbuilding", content);
+            buildUI = UIManager.Load("Content/UI/InGame/buildbuilding/buildbuilding", content);
             territoryAlert = buildUI.GetElementByName("TerritoryAlert");
             
 
 
-            UIElement defaultCard = UIManager.Load("content/ui/Global/building_card", content);
+            UIElement defaultCard = UIManager.Load("Content/UI/Global/building_card", content);
 
             // The template is removed from the global UI list so it is drawn only when attached as
             // a card.

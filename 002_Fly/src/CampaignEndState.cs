@@ -36,7 +36,7 @@ namespace Fly
         {
             bouncyArrow = new BouncyArrow();
             card = new UnlockCard();
-            endSheet = UIManager.Load("content/ui/endscreen.xml", GameState.content);
+            endSheet = UIManager.Load("Content/UI/endscreen.xml", GameState.content);
             moneyFlingers.InitFlingers(200);
             destructionFlinger.InitFlingers(100);
             unlockBackFade = new Sprite("shotmark", GameState.content);
@@ -51,7 +51,7 @@ namespace Fly
 
         public override void Init()
         {
-            cardSparkle = GEffect.LoadEffectFromFile("content/Effects/unlocksparklepickup.txt", GameState.content);
+            cardSparkle = GEffect.LoadEffectFromFile("Content/Effects/unlocksparklepickup.txt", GameState.content);
             // The sound instances are created only on the first Init and reused on every later
             // round.
             if (longnote == null)
@@ -304,7 +304,7 @@ namespace Fly
                         cardSparkle.Stop();
                         cardSparkle.Release();
                         cardSparkle.Hide();
-                        cardSparkle = GEffect.LoadEffectFromFile("content/Effects/unlocksparkle.txt", GameState.content);
+                        cardSparkle = GEffect.LoadEffectFromFile("Content/Effects/unlocksparkle.txt", GameState.content);
                         // drop card
                         triggeredCard = true;
                     }
@@ -530,11 +530,11 @@ namespace Fly
                             // the first forest level, and two or more unlock the second.
                             if (playthroughs >= 1)
                             {
-                                next = "content/Levels/multiplayer1_forest.xml";
+                                next = "Content/Levels/multiplayer1_forest.xml";
                             }
                             if (playthroughs >= 2)
                             {
-                                next = "content/Levels/multiplayer2_forest.xml";
+                                next = "Content/Levels/multiplayer2_forest.xml";
                             }
 
                             if (next != null)
@@ -547,7 +547,7 @@ namespace Fly
                                     // Strips the relative and folder prefixes so only the level
                                     // file name is stored as complete.
                                     complete = complete.Replace("../../../", "");
-                                    complete = complete.Replace("content/Levels/", "");
+                                    complete = complete.Replace("Content/Levels/", "");
                                     SavedData.SetLevelComplete(complete);
                                     SavedData.SetLevelUnlocked(next);
                                     (GameState.GetState(GameStateType.LevelSelect) as LevelSelectState).levelJustCompleted = complete;

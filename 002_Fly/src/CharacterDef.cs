@@ -39,7 +39,7 @@ namespace Fly
 
 		internal static void LoadDefs()
 		{
-			string fileName = @"content/tuning/characters.txt";
+			string fileName = @"Content/tuning/characters.txt";
 			Stream fileStream = Microsoft.Xna.Framework.TitleContainer.OpenStream(fileName);
 			StreamReader reader = new StreamReader(fileStream);
 

@@ -81,7 +81,7 @@ namespace Fly
             characters.Add(new CharacterUI("Uncle"));
             characters.Add(new CharacterUI("Minionette"));
 
-            charSelUI = UIManager.Load("content/UI/characterSelect.xml", Game1.content, null, null);
+            charSelUI = UIManager.Load("Content/UI/characterSelect.xml", Game1.content, null, null);
             airshipSize = charSelUI.GetElementByName("airship").Size;
 
             for (int i = 0; i < 2; i++)

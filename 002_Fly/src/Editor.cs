@@ -124,7 +124,7 @@ namespace Fly
                 {
                     // The UI is loaded and the buttons are wired once; later toggles only show it
                     // again, which avoids adding duplicate handlers.
-                    editorUI = UIManager.Load("content/UI/editor.xml", Content);
+                    editorUI = UIManager.Load("Content/UI/editor.xml", Content);
 
                     UIElement propLabel = editorUI.GetElementByName("CustomPropLabel0");
                     UIElement propContainer = editorUI.GetElementByName("PropContainer");

@@ -628,7 +628,7 @@ namespace Fly
                     // slot definitions before the world loads.
                     if(cachedNextState == GameStateType.Campaign && selectedLevel < 8)
                     {
-                        string levelPath = "content/Levels/" + levels[selectedLevel].filename + ".xml";
+                        string levelPath = "Content/Levels/" + levels[selectedLevel].filename + ".xml";
 
                         (GameState.GetState(GameStateType.ArmySelect) as ArmySelectState).cachedNextState = GameStateType.Campaign;
                         if(selectedLevel >= 5)
@@ -725,7 +725,7 @@ namespace Fly
 
         private void TransitionToArmySelect()
         {
-            string levelPath = "content/Levels/" + levels[selectedLevel].filename + ".xml";
+            string levelPath = "Content/Levels/" + levels[selectedLevel].filename + ".xml";
             MatchMaker.preferredWorld = levelPath;
             // Only the flag is set here. Update then plays the transition and decides the next
             // state once ShowTransition reports that it is done.

@@ -140,8 +140,8 @@ namespace Fly
         /// </summary>
         public static void RefreshLevelInfo()
         {
-            string file = @"content/tuning/levelInfo.txt";
-            string multiplayerfile = @"content/tuning/multiplayerLevelInfo.txt";
+            string file = @"Content/tuning/levelInfo.txt";
+            string multiplayerfile = @"Content/tuning/multiplayerLevelInfo.txt";
 
             Refresh(file, ref levelInfos);
             Refresh(multiplayerfile, ref multiplayerLevelInfos);

@@ -32,7 +32,7 @@ namespace Fly
 		{
 			// The first line is a header and is skipped; tabs are stripped, and rows with fewer
 			// than four comma fields are dropped.
-			string filePath = "content/tuning/skilltree.txt";
+			string filePath = "Content/tuning/skilltree.txt";
 			Stream TitleStream = TitleContainer.OpenStream(filePath);
 			StreamReader Reader = new StreamReader(TitleStream);
 			string line;

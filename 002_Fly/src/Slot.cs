@@ -72,7 +72,7 @@ namespace Fly
         /// </summary>
         public static void LoadSlotDefs()
         {
-            var filepath = "content/tuning/gameplaytuning.txt";
+            var filepath = "Content/tuning/gameplaytuning.txt";
 
             var stream = TitleContainer.OpenStream(filepath);
 

@@ -33,11 +33,11 @@ namespace Fly
             {
                 try
                 {
-                    int index = files[i].FullName.IndexOf("Content\\");
+                    int index = files[i].FullName.IndexOf("Content" + System.IO.Path.DirectorySeparatorChar);
                     string file = files[i].FullName;
                     // Turns the full path into a content name relative to "Content\" with its
                     // extension removed. Files that throw while loading are skipped.
-                    file = file.Remove(0, index + "Content\\".Length);
+                    file = file.Remove(0, index + ("Content" + System.IO.Path.DirectorySeparatorChar).Length);
                     
                     index = file.IndexOf('.');
                     file = file.Remove(index);

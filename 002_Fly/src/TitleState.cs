@@ -49,7 +49,7 @@ namespace Fly
          options.AddOption("Settings");
          options.AddOption("Quit");
 
-         titleUI = UIManager.Load("content/ui/title.xml", c, null);
+         titleUI = UIManager.Load("Content/UI/title.xml", c, null);
          titleUI.Hide();
 
          localLockText = new TextSprite();
@@ -279,7 +279,7 @@ namespace Fly
                      // selection would set them up.
                      if (cachedNextState == GameStateType.Campaign && !SavedData.IsLevelComplete("introairship"))
                      {
-                        string level = "content/Levels/introairship.xml";
+                        string level = "Content/Levels/introairship.xml";
 
                         for (int i = 0; i < 2; ++i)
                         {

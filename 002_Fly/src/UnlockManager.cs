@@ -23,7 +23,7 @@ namespace Fly
             // The effect is loaded only once and then reused by every instance.
             if (sparkle == null)
             {
-                sparkle = GEffect.LoadEffectFromFile("content/Effects/sparkleburst.txt", Game1.content);
+                sparkle = GEffect.LoadEffectFromFile("Content/Effects/sparkleburst.txt", Game1.content);
             }
             def = unlockDef;
         }
@@ -69,7 +69,7 @@ namespace Fly
         {
             if(unlockUI == null)
             {
-                unlockUI = UIManager.Load("content/UI/unlockbuilding.xml", Game1.content, null, null);
+                unlockUI = UIManager.Load("Content/UI/unlockbuilding.xml", Game1.content, null, null);
             }
             Unlock u = new Unlock(unlockDef, initPos);
 

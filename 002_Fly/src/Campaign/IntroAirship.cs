@@ -196,7 +196,7 @@ namespace Fly.Campaign
                 // The ship is snapped back to its start point before the ready effect plays around
                 // it.
                 player.commander.Position = new Vector2(400, 675);
-                var eff = GEffect.LoadEffectFromFile("content/Effects/structureready.txt", Game1.content);
+                var eff = GEffect.LoadEffectFromFile("Content/Effects/structureready.txt", Game1.content);
                 eff.Z = player.commander.Renderable.Z - .0001f;
                 eff.Position = player.commander.Position;
                 eff.Scale = new Vector2(2);

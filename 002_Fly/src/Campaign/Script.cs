@@ -64,7 +64,7 @@ namespace Fly.Campaign
 			frame.RenderMode = Culler.RenderMode.ScreenSpace;
 			frame.Z = 0.6f;
 
-			campaignUI = UIManager.Load("content/UI/campaignUI.xml", Game1.content);
+			campaignUI = UIManager.Load("Content/UI/campaignUI.xml", Game1.content);
 			campaignUI.GetElementByName("check").Sprite.Alpha = 0;
 			initialPortraitY = campaignUI.GetElementByName("player1").ScreenPosition.Y;
 			campaignUI.Hide();
