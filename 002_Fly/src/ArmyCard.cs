@@ -63,7 +63,7 @@ namespace Fly
 			onSelect = UIManager.Load("Content/UI/ArmySelectScreen/onselectui.xml", content);
 			numArmySlots = Math.Min(Player.MaxSlots, allSlots.Count);
 
-			selector = new Sprite("UI/global/highlight_big_card", content);
+			selector = new Sprite("UI/Global/highlight_big_card", content);
 
 			ui = UIManager.Load("Content/UI/ArmySelectScreen/SelectPanel", content);
 			ui.ScreenPosition = new Vector2(playerID * 600, 0);
@@ -143,7 +143,7 @@ namespace Fly
 									(smallIconContSize.Y - newSize.Y) * 0.5f);
 
 					string temp = Slot.GetColorForSlot(allSlots[i]);
-					newSmall.GetElementByName("card").SetTexture("ui/Global/card_big_bg_" + temp);
+					newSmall.GetElementByName("card").SetTexture("UI/Global/card_big_bg_" + temp);
 					numAllSlots++;
 					bool placed = false;
 					// Cards fill the grid row by row, so the card added at index i sits at [i %
@@ -451,7 +451,7 @@ namespace Fly
 
 			selector.Z = 0.59f;
 			selector.Color = Color.White;
-			selector.SetTexture("UI/global/highlight_big_card", Game1.content);
+			selector.SetTexture("UI/Global/highlight_big_card", Game1.content);
 			onSelect.GetElementByName("buttontext").Text = "Pick";
 
 			onSelect.GetElementByName("a brn").SetTexture(Game1.GetImageForButton(Buttons.A, p.InputDevice, onSelect.GetElementByName("a brn").Size));

@@ -25,7 +25,7 @@ namespace Fly
 
                 // "category/soundname", no .xnb
 				string category = Files[i].Directory.Name;
-				// Assumes the full path contains "Content\"; if it does not, idx is -1 and only
+				// Assumes the full path contains the Content folder; if it does not, idx is -1 and only
 				// the first eight characters are removed, giving a wrong asset name.
 				int idx = Files[i].FullName.IndexOf("Content" + Path.DirectorySeparatorChar);
 				StringBuilder sb = new StringBuilder(512);

@@ -108,7 +108,7 @@ namespace Fly
         {
             this.content = cm;
             this.player = p;
-            selector = new Sprite("ui/Global/highlight_card");
+            selector = new Sprite("UI/Global/highlight_card");
             redx = new Sprite("UI/InGame/red_x");
             redx.RenderMode = Culler.RenderMode.ScreenSpace;
 

@@ -106,8 +106,8 @@ namespace Fly
 			// Fader target goes from 250 at t = 0 to 100 at t = 1.
 			fader.Alpha = (byte)MoreMath.Lerp(fader.Alpha, (1 - t) * 150 + 100, delta * 15);
 
-			defeatUI.GetElementByName("continuebutton").SetTexture(Game1.GetImageForButton(Buttons.RightTrigger, Structure.GetPlayer(0).InputDevice));
-			defeatUI.GetElementByName("quitbutton").SetTexture(Game1.GetImageForButton(Buttons.LeftTrigger, Structure.GetPlayer(0).InputDevice));
+			defeatUI.GetElementByName("continuebutton").SetTexture(Game1.GetImageForButton(Buttons.A, Structure.GetPlayer(0).InputDevice));
+			defeatUI.GetElementByName("quitbutton").SetTexture(Game1.GetImageForButton(Buttons.B, Structure.GetPlayer(0).InputDevice));
 
 			Game1.Bloom = MoreMath.Lerp(Game1.Bloom, desiredBloom, delta * 2);
 			Game1.Saturation = MoreMath.Lerp(Game1.Saturation, desiredSaturation, delta * 2);
@@ -152,7 +152,7 @@ namespace Fly
 		public override void handleGamepadButtonDown(InputDevice index, Buttons b)
 		{
 			base.handleGamepadButtonDown(index, b);
-			if (b == Buttons.LeftTrigger)
+			if (b == Buttons.LeftTrigger || b == Buttons.B)
 			{
 				nextState = GameStateType.LevelSelect;
 				// Restores the post-processing values pushed up by this screen, since level select

@@ -274,6 +274,10 @@ namespace Fly
                 {
                     return "UI/Global/btn_key_rect_Enter_med";
                 }
+                if (button == Buttons.DPadUp)
+                {
+                    return "UI/Global/btn_key_up_med";
+                }
 
                 
             }
@@ -299,6 +303,10 @@ namespace Fly
                 if (button == Buttons.Start)
                 {
                     return "UI/Global/btn_xbox_start_med";
+                }
+                if (button == Buttons.DPadUp)
+                {
+                    return "UI/Global/btn_xbox_dpad_up_med";
                 }
 
                 

@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Fly.Tests
+{
+    /// <summary>
+    /// The one Game1 that every test drives, as the program runs it: from its output folder, with
+    /// its saves in a folder of the test run's own, stepped a frame at a time and fed keys through
+    /// its own handlers.
+    /// </summary>
+    public sealed class GameHost : IDisposable
+    {
+        internal static Game1 Game;
+        public static string SaveFolder;
+
+        public GameHost()
+        {
+            if (Game != null)
+                return;
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            string data = Path.Combine(Path.GetTempPath(), "fly-tests-" + Environment.ProcessId);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+            SaveFolder = Path.Combine(data, "XnaStorage", "StorageCannonBrawl");
+            Directory.CreateDirectory(SaveFolder);
+            File.WriteAllText(Path.Combine(SaveFolder, "settings.sav"),
+                "<?xml version=\"1.0\"?><SettingsData><fullscreen>false</fullscreen></SettingsData>");
+            Game = new Game1();
+            Step();
+            StepUntil(() => GameState.Active is TitleState, 3000);
+        }
+
+        internal static void Step(int frames = 1)
+        {
+            for (int i = 0; i < frames; i++)
+                Game.RunOneFrame();
+        }
+
+        /// <summary>Steps until the condition holds; fails the test after maxFrames.</summary>
+        internal static void StepUntil(Func<bool> condition, int maxFrames = 1200)
+        {
+            for (int i = 0; i < maxFrames && !condition(); i++)
+                Game.RunOneFrame();
+            Assert.True(condition(), "condition not reached in " + maxFrames + " frames; state " + GameState.Active);
+        }
+
+        /// <summary>A key pressed and released, a frame apart, through Game1's own key handlers.</summary>
+        internal static void Press(Keys key, int framesAfter = 2)
+        {
+            Game.OnKeyDown(key);
+            Step();
+            Game.OnKeyUp(key);
+            Step(framesAfter);
+        }
+
+        public void Dispose() { }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameHost> { }
+}
