@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -31,17 +32,29 @@ namespace Fly.Tests
             StepUntil(() => GameState.Active is TitleState, 3000);
         }
 
+        /// <summary>
+        /// One pass of the platform's loop: a frame of one fixed step (the clock is reset first, so
+        /// a slow frame is not caught up with extra steps), then the work that other threads (the
+        /// loading thread) queued for the graphics thread.
+        /// </summary>
         internal static void Step(int frames = 1)
         {
             for (int i = 0; i < frames; i++)
+            {
+                Game.ResetElapsedTime();
                 Game.RunOneFrame();
+                RunQueuedWork.Invoke(null, null);
+            }
         }
+
+        static readonly MethodInfo RunQueuedWork = typeof(Microsoft.Xna.Framework.Game).Assembly
+            .GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
 
         /// <summary>Steps until the condition holds; fails the test after maxFrames.</summary>
         internal static void StepUntil(Func<bool> condition, int maxFrames = 1200)
         {
             for (int i = 0; i < maxFrames && !condition(); i++)
-                Game.RunOneFrame();
+                Step();
             Assert.True(condition(), "condition not reached in " + maxFrames + " frames; state " + GameState.Active);
         }
 
