@@ -66,7 +66,7 @@ namespace Fly
 		protected Vector2 pos = Vector2.Zero;	// Position of the center of the renderable.
 		protected Vector2 scale = new Vector2(1,1);		// Scale of the renderable. 1 = Normal (scaled 1 unit which is one unit )
 		protected float rot = 0;				// Rotation of the rendeerable about its center
-		protected bool visible = true;			// Is this renderable visible
+		protected bool visible = false;			// Is this renderable visible (Show makes it so)
 
 		protected BoundingBox bBox = new BoundingBox();		// A macro-less bounding box of the renderable
 		protected Color col = new Color(255, 255, 255, 255);				// A color that modifies the final color of the renderable
