@@ -138,6 +138,7 @@ namespace Fly
                 Writer.Stop(lines[i].writerID);
             }
             lines.Clear();
+            currLine = null;
         }
 
         public float CurrTime { get { return totalTime; } }

@@ -115,7 +115,7 @@ namespace Fly.Campaign
 
 			if (stage == 3)
 			{
-				ingameScript.lines.Clear();
+				ingameScript.Shutdown();
 				Writer.StopAll();
 			}
 		}
