@@ -160,7 +160,7 @@ namespace Fly
             MouseState mouse = Mouse.GetState();
             Vector3 mousePosition = new Vector3(mouse.X, Microsoft.Xna.Framework.Input.Mouse.GetState().Y, 0);
 
-            if (mySprite.BoundingBox.Contains(mousePosition) != ContainmentType.Disjoint)
+            if (Visible && mySprite.BoundingBox.Contains(mousePosition) != ContainmentType.Disjoint)
             {
                 Focus = true;
                 return true;

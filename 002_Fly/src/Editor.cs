@@ -274,9 +274,9 @@ namespace Fly
                 if (selectedObj != null)
                 {
                     // update moving code
-                    if (moving && !scaleMode && !rotMode && gridSize > 1)
+                    if (moving && !scaleMode && !rotMode)
                     {
-                        selectedObj.Position = SnapToPos(mousePos + mouseOffset, gridSize);
+                        selectedObj.Position = gridSize > 1 ? SnapToPos(mousePos + mouseOffset, gridSize) : mousePos + mouseOffset;
                     }
 
                     editorUI.GetElementByName("Properties").Show();

@@ -13,7 +13,7 @@ namespace Fly
         /// <summary>
         /// A relative path is resolved from the working directory.
         /// </summary>
-        public String worldToLoad = "../../../content/Levels/freeairship.xml";
+        public String worldToLoad = "Content/Levels/freeairship.xml";
 
         public EditorState(ContentManager c) : base(c)
         {
@@ -27,6 +27,11 @@ namespace Fly
 
         public override void Init()
         {
+            // The level's objects look up both players, so they are made here if missing, as the
+            // title does for the first level.
+            for (int i = 0; i < 2; ++i)
+                if (!Structure.PlayerMap.ContainsKey(i))
+                    Structure.PlayerMap.Add(i, new Player(i, content, WorldManager.world));
             WorldManager.Init(worldToLoad);
             editor = new Editor(content, WorldManager.world);
             editor.ToggleEditor();
@@ -35,12 +40,13 @@ namespace Fly
         }
 
         /// <summary>
-        /// Collisions are unpaused here, presumably after the editor toggle paused them.
+        /// Collisions are unpaused and game time restarted here, since the editor stops both.
         /// ToggleEditor is called a second time to switch the editor back off.
         /// </summary>
         public override void Shutdown()
         {
             GOUpdater.PauseCollisions = false;
+            Game1.timeMod = 1;
             editor.ToggleEditor();
             editor = null;
            
@@ -60,7 +66,7 @@ namespace Fly
                 GEffect.HotUpdate(Game1.content);
 
             if (key == Keys.Escape)
-                nextState = (GameState.GetState(GameStateType.LevelSelect) as LevelSelectState).cachedNextState;
+                nextState = GameStateType.MainMenu;
             
 
             editor.HandleKeyDown(key);
@@ -76,7 +82,9 @@ namespace Fly
 
         public override void handleMouseDown(Buttons button)
         {
-            editor.HandleMousedown(button);
+            // A click on the editor's buttons and boxes goes to them and not to the level.
+            if (!UIManager.HandleMouseDown(button))
+                editor.HandleMousedown(button);
             base.handleMouseDown(button);
         }
 

@@ -335,6 +335,9 @@ namespace Fly
 
       public override void handleKeyDown(Keys key)
       {
+         // Ctrl+E opens the level editor.
+         if (key == Keys.E && Keyboard.GetState().IsKeyDown(Keys.LeftControl))
+            nextState = GameStateType.Editing;
          base.handleKeyDown(key);
       }
 
