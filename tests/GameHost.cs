@@ -33,19 +33,28 @@ namespace Fly.Tests
         }
 
         /// <summary>
-        /// One pass of the platform's loop: a frame of one fixed step (the clock is reset first, so
-        /// a slow frame is not caught up with extra steps), then the work that other threads (the
-        /// loading thread) queued for the graphics thread.
+        /// One pass of the platform's loop: a frame of one fixed step, taken at once (the clock is
+        /// set to one step, so a slow frame is not caught up with extra steps and a quick one does
+        /// not wait), then the work that other threads (the loading thread) queued for the graphics
+        /// thread. As the platform's loop does when it runs slowly, several steps go to one draw.
         /// </summary>
         internal static void Step(int frames = 1)
         {
             for (int i = 0; i < frames; i++)
             {
                 Game.ResetElapsedTime();
+                Accumulated.SetValue(Game, Game.TargetElapsedTime);
+                if (++steps % 4 != 0)
+                    Game.SuppressDraw();
                 Game.RunOneFrame();
                 RunQueuedWork.Invoke(null, null);
             }
         }
+
+        static int steps;
+
+        static readonly FieldInfo Accumulated = typeof(Microsoft.Xna.Framework.Game)
+            .GetField("_accumulatedElapsedTime", BindingFlags.NonPublic | BindingFlags.Instance);
 
         static readonly MethodInfo RunQueuedWork = typeof(Microsoft.Xna.Framework.Game).Assembly
             .GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);

@@ -8,7 +8,7 @@ using Xunit.Abstractions;
 
 namespace Fly.Tests
 {
-    /// <summary>Every level of both level-info tables, loaded and started as the game does.</summary>
+    /// <summary>Every campaign level of levelInfo.txt, loaded and started as the game does.</summary>
     [Collection("Game")]
     public class LevelTests
     {
