@@ -21,14 +21,14 @@ namespace Fly.Tests
         static readonly FieldInfo IntroDone = typeof(Campaign.Script).GetField("introDone", BindingFlags.NonPublic | BindingFlags.Instance);
 
         /// <summary>The switch Game1 makes on the active state's next state, as the states set it.</summary>
-        static void SwitchTo(GameStateType type)
+        internal static void SwitchTo(GameStateType type)
         {
             NextState.SetValue(GameState.Active, type);
             GameHost.StepUntil(() => GameState.Active.StateType() == type, 5);
         }
 
         /// <summary>Players given the level's unlocked slots, then the world, as LevelSelectState does before a campaign level.</summary>
-        static void LoadLevel(string filename)
+        internal static void LoadLevel(string filename)
         {
             string level = "Content/Levels/" + filename + ".xml";
             for (int i = 0; i < 2; i++)

@@ -250,9 +250,8 @@ namespace Fly
                 for (int i = 0; i < track.Length; i++)
                 {
                     // The fade starts from the current volume, which already includes
-                    // masterVolume, so a master volume below 1 pulls the fade down further each
-                    // frame.
-                    float fadeRate = track[i].Volume;
+                    // masterVolume, so it is taken back out first.
+                    float fadeRate = masterVolume > 0 ? track[i].Volume / masterVolume : 0;
                     if (enabled[i])
                     {
                         fadeRate += delta;
