@@ -18,9 +18,20 @@ namespace Fly.Tests
         static readonly FieldInfo Script = typeof(PlayingState).GetField("campaignScript", BindingFlags.NonPublic | BindingFlags.Instance);
 
         static OptionsUI Menu { get { return (OptionsUI)typeof(PlayingState).GetField("options", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameState.Active); } }
-        static bool SettingsOpen
+        static SettingsUI Settings { get { return (SettingsUI)typeof(Game1).GetField("settings", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); } }
+        static bool SettingsOpen { get { return Settings.Visible; } }
+
+        /// <summary>Up steps through the settings panel's rows until the named one is selected.</summary>
+        static void Row(string name)
         {
-            get { return ((SettingsUI)typeof(Game1).GetField("settings", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Visible; }
+            Func<string> selected = () => ((UIElement)typeof(SettingsUI).GetField("container", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Settings))
+                .GetChild((int)typeof(SettingsUI).GetField("selectedSetting", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Settings)).Name;
+            GameHost.StepUntil(() =>
+            {
+                if (selected() != name)
+                    GameHost.Press(Keys.Up);
+                return selected() == name;
+            }, 20);
         }
 
         static void StartLevel()
@@ -52,6 +63,11 @@ namespace Fly.Tests
             GameHost.Step();
         }
 
+        static void Focus(string handler)
+        {
+            typeof(Game1).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(GameHost.Game, new object[] { null, EventArgs.Empty });
+        }
+
         static float MusicPlaying
         {
             get
@@ -76,13 +92,12 @@ namespace Fly.Tests
                 Assert.False(GOUpdater.Paused);
 
                 // Losing focus pauses the campaign and mutes sound and music until it comes back.
-                MethodInfo focus = typeof(Game1).GetMethod("OnDeactivated", BindingFlags.NonPublic | BindingFlags.Instance);
-                focus.Invoke(GameHost.Game, new object[] { null, EventArgs.Empty });
-                GameHost.Step();
-                Assert.True(Menu.Visible);
-                Assert.True(GOUpdater.Paused);
-                Assert.True(SoundMgr.Mute && BattleMusic.Mute);
-                typeof(Game1).GetMethod("OnActivated", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(GameHost.Game, new object[] { null, EventArgs.Empty });
+                Focus("OnDeactivated");
+                GameHost.Step(2);
+                bool paused = Menu.Visible && GOUpdater.Paused, muted = SoundMgr.Mute && BattleMusic.Mute;
+                Focus("OnActivated");
+                Assert.True(paused);
+                Assert.True(muted);
                 Assert.False(SoundMgr.Mute || BattleMusic.Mute);
                 GameHost.Press(Keys.Escape);
                 Assert.False(Menu.Visible);
@@ -90,8 +105,7 @@ namespace Fly.Tests
                 // Settings: the music row turned down is what the battle music then plays at.
                 Pick("Settings");
                 Assert.True(SettingsOpen);
-                for (int i = 0; i < 3; i++)
-                    GameHost.Press(Keys.Up);
+                Row("Music Volume");
                 Hold(Keys.Left, 60);
                 GameHost.Press(Keys.LeftShift);
                 Assert.False(SettingsOpen);
@@ -119,6 +133,76 @@ namespace Fly.Tests
                 SavedData.SaveSettings();
                 if (!(GameState.Active is TitleState))
                     LevelTests.SwitchTo(GameStateType.MainMenu);
+            }
+        }
+            [Fact]
+        public void SettingsChangedInThePanelAreSavedAndReadBack()
+        {
+            SettingsData s = SavedData.settings;
+            SettingsData before = new SettingsData { compatibilityMode = s.compatibilityMode, fullscreen = false, sfxVolume = s.sfxVolume, musicVolume = s.musicVolume };
+            try
+            {
+                TitleTests.OpenTitleMenu();
+                TitleTests.Choose("Settings");
+                Assert.True(SettingsOpen);
+                Row("Old Graphics Card Mode");
+                GameHost.Press(Keys.Right);
+                Row("Sound Effects Volume");
+                Hold(Keys.Right, 30);
+                GameHost.Press(Keys.LeftShift);
+                Assert.False(SettingsOpen);
+                float sfx = SavedData.settings.sfxVolume;
+                Assert.InRange(sfx, before.sfxVolume + 0.1f, 1f);
+                Assert.Equal(sfx, SoundMgr.MasterSfxVolume);
+
+                // Opened and closed again untouched, the panel keeps the values as they are.
+                TitleTests.Choose("Settings");
+                GameHost.Press(Keys.LeftShift);
+                Assert.Equal(sfx, SavedData.settings.sfxVolume, 3);
+
+                SavedData.settings = new SettingsData();
+                SavedData.LoadSettings();
+                Assert.True(SavedData.settings.compatibilityMode);
+                Assert.False(SavedData.settings.fullscreen);
+                Assert.Equal(sfx, SavedData.settings.sfxVolume, 3);
+            }
+            finally
+            {
+                SavedData.settings = before;
+                SavedData.SaveSettings();
+            }
+        }
+
+        static string Save(bool star, int hash)
+        {
+            return "<?xml version=\"1.0\"?><SaveGameData><levelData><LevelEntry><name>introairship</name><locked>false</locked>"
+                + "<complete>false</complete><stars><boolean>" + (star ? "true" : "false") + "</boolean><boolean>false</boolean><boolean>false</boolean></stars>"
+                + "</LevelEntry></levelData><unlockedCharacters><string>King</string></unlockedCharacters><hash>" + hash + "</hash></SaveGameData>";
+        }
+
+        [Fact]
+        public void ASaveFromAnEarlierStartIsReadBackAndATamperedOneIsReset()
+        {
+            string file = Path.Combine(GameHost.SaveFolder, "savegame.sav");
+            byte[] kept = File.ReadAllBytes(file);
+            try
+            {
+                // The hash an earlier start wrote: the star, and the character's name halved.
+                File.WriteAllText(file, Save(true, 1 + 2338743 / 2));
+                SavedData.Load();
+                Assert.True(SavedData.IsCharacterUnlocked("King"));
+                Assert.Equal(1, SavedData.GetStarCount());
+
+                File.WriteAllText(file, Save(false, 1 + 2338743 / 2).Replace("<boolean>false</boolean><boolean>false</boolean></stars>", "<boolean>true</boolean><boolean>true</boolean></stars>"));
+                SavedData.Load();
+                Assert.False(SavedData.IsCharacterUnlocked("King"));
+                Assert.Equal(0, SavedData.GetStarCount());
+                Assert.True(SavedData.IsLevelLocked("introairship"));
+            }
+            finally
+            {
+                File.WriteAllBytes(file, kept);
+                SavedData.Load();
             }
         }
     }

@@ -64,15 +64,14 @@ namespace Fly
 
             for (int i = 0; i < data.slotsUnlockedForMultiplayer.Count; ++i)
             {
-                // String.GetHashCode is not guaranteed stable across runtimes or platforms, so a
-                // save moved between them may fail the check. Halving reduces overflow; any wrap
-                // is unchecked.
-                sum += data.slotsUnlockedForMultiplayer[i].GetHashCode() / 2;
+                // String.GetHashCode differs from one run of the program to the next, so names
+                // are hashed here. Halving reduces overflow; any wrap is unchecked.
+                sum += StringHash(data.slotsUnlockedForMultiplayer[i]) / 2;
             }
 
             for (int i = 0; i < data.unlockedCharacters.Count; ++i)
             {
-                sum += data.unlockedCharacters[i].GetHashCode() / 2;
+                sum += StringHash(data.unlockedCharacters[i]) / 2;
             }
 
             for (int j = 0; j < data.characterSkills.Count; ++j)
@@ -87,6 +86,14 @@ namespace Fly
             sum += data.multiplayerPlaythroughCount;
 
             return sum;
+        }
+
+        static int StringHash(string s)
+        {
+            int h = 0;
+            foreach (char c in s)
+                h = h * 31 + c;
+            return h;
         }
     }
 }

@@ -167,10 +167,9 @@ namespace Fly
             UIElement bar = container.GetElementByName(name).GetElementByName("bar");
             UIElement slider = container.GetElementByName(name).GetElementByName("slider");
             Vector2 p = slider.Position;
-            // Places the slider's left edge at t of the bar width, while GetSliderValue measures
-            // its right edge, so a read after a write is higher by slider width divided by bar
-            // width.
-            p.X = t * bar.Size.X;
+            // Places the slider's right edge at t of the bar width, where GetSliderValue measures
+            // it.
+            p.X = t * bar.Size.X - slider.Size.X;
             slider.Position = p;
         }
         float GetSliderValue(string name)
