@@ -42,7 +42,7 @@ namespace Fly.Tests
         }
 
         /// <summary>Escape opens the pause menu; Down moves to the entry, Enter chooses it.</summary>
-        static void Pick(string entry)
+        internal static void Pick(string entry)
         {
             GameHost.Press(Keys.Escape);
             Assert.True(Menu.Visible);

@@ -152,10 +152,9 @@ namespace Fly
 
         public void Update(float delta, int pi)
         {
-            // Lazily filled on the first Update; it is always looked up for player 0 here, while
-            // selection changes use the calling player's index.
+            // Lazily filled on the first Update, for this card's player as selection changes do.
             if (currSkilltree == null)
-                currSkilltree = SavedData.GetSkilltreeFor(0, GetSelectedCharacterName());
+                currSkilltree = SavedData.GetSkilltreeFor(pi, GetSelectedCharacterName());
             spotLight.Z = 0.49f;
             spotLight.RenderMode = Culler.RenderMode.WorldSpace;
             spotLight.BlendMode = BlendMode.Additive;
@@ -401,6 +400,11 @@ namespace Fly
             {
                 skilltreeUI.handleGamepadButtonDown(b);
                 return true;
+            }
+            if (b == Buttons.DPadUp)
+            {
+                skilltreeUI.RefreshSkills(currSkilltree);
+                skilltreeUI.Visible = true;
             }
             if (b == Buttons.LeftThumbstickLeft)
             {
