@@ -33,10 +33,6 @@ namespace Fly.Tests
                 int stars = SavedData.GetStarCount();
                 Assert.True(stars >= SkilltreeUI.CostPerSkill);
 
-                // A fresh title: xunit runs the classes in its own order, so the title test that
-                // chooses Quit may have run just before.
-                LevelTests.SwitchTo(GameStateType.MainMenu);
-                GameHost.Step(30);
                 TitleTests.OpenTitleMenu();
                 TitleTests.Choose("Local Multiplayer");
                 GameHost.StepUntil(() => GameState.Active is LevelSelectState, 200);

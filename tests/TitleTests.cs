@@ -59,6 +59,10 @@ namespace Fly.Tests
             OpenTitleMenu();
             Choose("Quit");
             Assert.Equal(GameStateType.Quit, Title.NextState);
+            // Turned into a fresh title before the next frame acts on it: xunit orders the test
+            // classes itself, and the others still need the game.
+            typeof(GameState).GetField("nextState", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Title, GameStateType.MainMenu);
+            GameHost.Step(30);
         }
     }
 }
