@@ -1,0 +1,132 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Xml.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Xunit;
+
+namespace Fly.Tests
+{
+    /// <summary>A local match against the AI, from the title menu to its end screen and back.</summary>
+    [Collection("Game")]
+    public class BattleTests
+    {
+        static readonly List<Keys> HeldKeys = (List<Keys>)typeof(Keyboard)
+            .GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+        static Player P0 { get { return Structure.PlayerMap[0]; } }
+
+        /// <summary>The keyboard player's airship heads for the mouse, from a point 80 below it.</summary>
+        static void Steer(Vector2 world, int frames)
+        {
+            for (int i = 0; i < frames; i++)
+            {
+                Vector2 s = ViewContext.Active.camera.WorldToScreen(world + new Vector2(0, 80));
+                Mouse.SetPosition((int)s.X, (int)s.Y);
+                GameHost.Step();
+            }
+        }
+
+        static int SavedPlayCount()
+        {
+            XDocument save = XDocument.Load(Path.Combine(GameHost.SaveFolder, "savegame.sav"));
+            return (int)save.Root.Element("multiplayerPlaythroughCount");
+        }
+
+        static string EndSheetText(string side, string name)
+        {
+            UIElement sheet = (UIElement)typeof(MultiplayerEndState).GetField("endSheet", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(GameState.Active);
+            return sheet.GetElementByName(side).GetElementByName(name).Text;
+        }
+
+        [Fact]
+        public void LocalMatchBuildsFiresEndsOnTheEndScreenAndSavesThePlayCount()
+        {
+            TitleTests.OpenTitleMenu();
+            TitleTests.Choose("Local Multiplayer");
+            GameHost.StepUntil(() =>
+            {
+                if (GameState.Active is LevelSelectState)
+                    GameHost.Press(Keys.Enter, 10);
+                return GameState.Active is ArmySelectState;
+            }, 300);
+            // Commander, then the five unlocked cards (Mining Camp is the economy card), then ready.
+            GameHost.Press(Keys.Enter, 5);
+            GameHost.Press(Keys.Enter);
+            for (int i = 0; i < 4; i++)
+            {
+                GameHost.Press(Keys.Right, 1);
+                GameHost.Press(Keys.Enter, 1);
+            }
+            GameHost.Press(Keys.Enter);
+            Assert.True(MatchMaker.GetCountingDown());
+            GameHost.StepUntil(() => GameState.Active is LocalMultiplayerState, 400);
+            int playCount = SavedPlayCount();
+            // The MultiplayerIntro script's opening line waits on Enter.
+            GameHost.StepUntil(() =>
+            {
+                if (!P0.InputEnabled)
+                    GameHost.Press(Keys.Enter, 3);
+                return P0.InputEnabled;
+            }, 20);
+
+            // X over the base opens its build menu; X again buys the highlighted card.
+            Steer(P0.HQ.Position + new Vector2(0, -60), 60);
+            GameHost.Press(Keys.X, 5);
+            Assert.Same(P0.HQ, P0.SelectedStructure);
+            GameHost.StepUntil(() =>
+            {
+                if (P0.buildUI.SelectedSlotName != "Cannon Tower")
+                    GameHost.Press(Keys.Right, 2);
+                return P0.buildUI.SelectedSlotName == "Cannon Tower";
+            }, 20);
+            float gold = P0.Gold;
+            float cost = P0.FindSlotByName("Cannon Tower").GetCost();
+            GameHost.Press(Keys.X, 5);
+            Assert.Equal("Cannon Tower", P0.slotToFire.name);
+            Assert.InRange(P0.Gold, gold - cost, gold - cost + 1);
+
+            // X over open ground in the player's territory drops it there; it builds, then X selects it.
+            Steer(P0.HQ.Position + new Vector2(200, -150), 40);
+            GameHost.Press(Keys.X, 2);
+            Assert.Null(P0.slotToFire);
+            CannonTower tower = (CannonTower)P0.Structures.Find(s => ((Structure)s).key == Structure.Key.CannonTower);
+            GameHost.StepUntil(() => tower.FullyBuilt && tower.IsReady, 400);
+            Steer(tower.Position + new Vector2(0, -100), 30);
+            GameHost.Press(Keys.X, 2);
+            Assert.Same(tower, P0.SelectedStructure);
+
+            // S+D turns the barrel down toward the ground ahead; X fires, and the shot blasts it away.
+            HeldKeys.Add(Keys.S);
+            HeldKeys.Add(Keys.D);
+            GameHost.Step(30);
+            HeldKeys.Clear();
+            BoundingBox ahead = new BoundingBox(new Vector3(tower.Position.X + 30, tower.Position.Y - 200, 0),
+                new Vector3(tower.Position.X + 600, tower.Position.Y + 150, 0));
+            float ground = Terrain.GetCoverage(ahead);
+            GameHost.Press(Keys.X, 1);
+            Assert.Single(GOUpdater.GetAllObjsByType(CannonObjType.Shot));
+            GameHost.StepUntil(() => GOUpdater.GetAllObjsByType(CannonObjType.Shot).Count == 0, 300);
+            Assert.True(Terrain.GetCoverage(ahead) < ground, "the shot blasted no ground");
+
+            // The AI's base falls (through the game's own damage): the round ends on the end screen.
+            Structure.PlayerMap[1].HQ.TakeDamage(Structure.PlayerMap[1].HQ.Life, 0);
+            GameHost.StepUntil(() => GameState.Active is MultiplayerEndState, 900);
+            Assert.Same(P0, ((MultiplayerEndState)GameState.Active).winner);
+            Assert.Equal(playCount + 1, SavedPlayCount());
+            GameHost.Press(Keys.Enter, 30);
+            Assert.Equal(((int)cost).ToString(), EndSheetText("Left", "CostText"));
+            GameHost.Press(Keys.Enter, 2);
+            GameHost.StepUntil(() => GameState.Active is LevelSelectState, 300);
+
+            GameHost.StepUntil(() =>
+            {
+                if (GameState.Active is LevelSelectState)
+                    GameHost.Press(Keys.LeftShift, 10);
+                return GameState.Active is TitleState;
+            }, 300);
+        }
+    }
+}
