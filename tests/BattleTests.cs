@@ -72,21 +72,31 @@ namespace Fly.Tests
                 return P0.InputEnabled;
             }, 20);
 
-            // X over the base opens its build menu; X again buys the highlighted card.
-            Steer(P0.HQ.Position + new Vector2(0, -60), 60);
-            GameHost.Press(Keys.X, 5);
-            Assert.Same(P0.HQ, P0.SelectedStructure);
-            GameHost.StepUntil(() =>
-            {
-                if (P0.buildUI.SelectedSlotName != "Cannon Tower")
-                    GameHost.Press(Keys.Right, 2);
-                return P0.buildUI.SelectedSlotName == "Cannon Tower";
-            }, 20);
-            float gold = P0.Gold;
+            // X over the base opens its build menu; X again buys the highlighted card, for its cost.
             float cost = P0.FindSlotByName("Cannon Tower").GetCost();
-            GameHost.Press(Keys.X, 5);
-            Assert.Equal("Cannon Tower", P0.slotToFire.name);
-            Assert.InRange(P0.Gold, gold - cost, gold - cost + 1);
+            void BuyCannonTower()
+            {
+                Steer(P0.HQ.Position + new Vector2(0, -60), 60);
+                GameHost.Press(Keys.X, 5);
+                Assert.Same(P0.HQ, P0.SelectedStructure);
+                GameHost.StepUntil(() =>
+                {
+                    if (P0.buildUI.SelectedSlotName != "Cannon Tower")
+                        GameHost.Press(Keys.Right, 2);
+                    return P0.buildUI.SelectedSlotName == "Cannon Tower";
+                }, 20);
+                float before = P0.Gold;
+                GameHost.Press(Keys.X, 5);
+                Assert.Equal("Cannon Tower", P0.slotToFire.name);
+                Assert.InRange(P0.Gold, before - cost, before - cost + 1);
+            }
+            BuyCannonTower();
+            // Shift sells the carried card back.
+            float gold = P0.Gold;
+            GameHost.Press(Keys.LeftShift, 5);
+            Assert.Null(P0.slotToFire);
+            Assert.InRange(P0.Gold, gold + cost, gold + cost + 1);
+            BuyCannonTower();
 
             // X over open ground in the player's territory drops it there; it builds, then X selects it.
             Steer(P0.HQ.Position + new Vector2(200, -150), 40);
@@ -117,10 +127,38 @@ namespace Fly.Tests
             Assert.Same(P0, ((MultiplayerEndState)GameState.Active).winner);
             Assert.Equal(playCount + 1, SavedPlayCount());
             GameHost.Press(Keys.Enter, 30);
-            Assert.Equal(((int)cost).ToString(), EndSheetText("Left", "CostText"));
+            // The cost shown counts what was paid for cards (both purchases here, one refunded).
+            Assert.InRange(int.Parse(EndSheetText("Left", "CostText")), cost, 2 * cost);
             GameHost.Press(Keys.Enter, 2);
             GameHost.StepUntil(() => GameState.Active is LevelSelectState, 300);
 
+            GameHost.StepUntil(() =>
+            {
+                if (GameState.Active is LevelSelectState)
+                    GameHost.Press(Keys.LeftShift, 10);
+                return GameState.Active is TitleState;
+            }, 300);
+        }
+
+        [Fact]
+        public void CampaignBattleIsLostWhenThePlayersBaseFalls()
+        {
+            GameHost.StepUntil(() => GameState.Active is TitleState);
+            LevelTests.LoadLevel("freelab");
+            LevelTests.SwitchTo(GameStateType.Campaign);
+            Campaign.Script script = (Campaign.Script)typeof(PlayingState).GetField("campaignScript", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameState.Active);
+            FieldInfo introDone = typeof(Campaign.Script).GetField("introDone", BindingFlags.NonPublic | BindingFlags.Instance);
+            GameHost.StepUntil(() =>
+            {
+                if (!(bool)introDone.GetValue(script))
+                    GameHost.Press(Keys.Enter, 0);
+                return (bool)introDone.GetValue(script);
+            }, 300);
+
+            P0.HQ.TakeDamage(P0.HQ.Life, 1);
+            GameHost.StepUntil(() => GameState.Active is CampaignLossState, 600);
+            GameHost.Press(Keys.LeftShift);
+            GameHost.StepUntil(() => GameState.Active is LevelSelectState, 300);
             GameHost.StepUntil(() =>
             {
                 if (GameState.Active is LevelSelectState)
