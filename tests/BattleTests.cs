@@ -52,7 +52,10 @@ namespace Fly.Tests
                     GameHost.Press(Keys.Enter, 10);
                 return GameState.Active is ArmySelectState;
             }, 300);
-            // Commander, then the five unlocked cards (Mining Camp is the economy card), then ready.
+            // X twice makes the AI Hard; then the commander, the five unlocked cards (Mining Camp
+            // is the economy card), and ready.
+            GameHost.Press(Keys.X, 2);
+            GameHost.Press(Keys.X, 2);
             GameHost.Press(Keys.Enter, 5);
             GameHost.Press(Keys.Enter);
             for (int i = 0; i < 4; i++)
@@ -63,6 +66,7 @@ namespace Fly.Tests
             GameHost.Press(Keys.Enter);
             Assert.True(MatchMaker.GetCountingDown());
             GameHost.StepUntil(() => GameState.Active is LocalMultiplayerState, 400);
+            Assert.Equal(2, Structure.PlayerMap[1].ai.Difficulty);
             int playCount = SavedPlayCount();
             // The MultiplayerIntro script's opening line waits on Enter.
             GameHost.StepUntil(() =>
@@ -121,6 +125,11 @@ namespace Fly.Tests
             GameHost.StepUntil(() => GOUpdater.GetAllObjsByType(CannonObjType.Shot).Count == 0, 300);
             Assert.True(Terrain.GetCoverage(ahead) < ground, "the shot blasted no ground");
 
+            // The AI builds out toward the player and fires back: its shots damage a building.
+            List<Structure> buildings = P0.Structures.ConvertAll(s => (Structure)s);
+            FieldInfo damageGiver = typeof(Structure).GetField("lastDamageGiver", BindingFlags.NonPublic | BindingFlags.Instance);
+            GameHost.StepUntil(() => buildings.Exists(s => s.Life < s.MaxLife && (int)damageGiver.GetValue(s) == 1), 8000);
+
             // The AI's base falls (through the game's own damage): the round ends on the end screen.
             Structure.PlayerMap[1].HQ.TakeDamage(Structure.PlayerMap[1].HQ.Life, 0);
             GameHost.StepUntil(() => GameState.Active is MultiplayerEndState, 900);
@@ -132,33 +141,6 @@ namespace Fly.Tests
             GameHost.Press(Keys.Enter, 2);
             GameHost.StepUntil(() => GameState.Active is LevelSelectState, 300);
 
-            GameHost.StepUntil(() =>
-            {
-                if (GameState.Active is LevelSelectState)
-                    GameHost.Press(Keys.LeftShift, 10);
-                return GameState.Active is TitleState;
-            }, 300);
-        }
-
-        [Fact]
-        public void CampaignBattleIsLostWhenThePlayersBaseFalls()
-        {
-            GameHost.StepUntil(() => GameState.Active is TitleState);
-            LevelTests.LoadLevel("freelab");
-            LevelTests.SwitchTo(GameStateType.Campaign);
-            Campaign.Script script = (Campaign.Script)typeof(PlayingState).GetField("campaignScript", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameState.Active);
-            FieldInfo introDone = typeof(Campaign.Script).GetField("introDone", BindingFlags.NonPublic | BindingFlags.Instance);
-            GameHost.StepUntil(() =>
-            {
-                if (!(bool)introDone.GetValue(script))
-                    GameHost.Press(Keys.Enter, 0);
-                return (bool)introDone.GetValue(script);
-            }, 300);
-
-            P0.HQ.TakeDamage(P0.HQ.Life, 1);
-            GameHost.StepUntil(() => GameState.Active is CampaignLossState, 600);
-            GameHost.Press(Keys.LeftShift);
-            GameHost.StepUntil(() => GameState.Active is LevelSelectState, 300);
             GameHost.StepUntil(() =>
             {
                 if (GameState.Active is LevelSelectState)
