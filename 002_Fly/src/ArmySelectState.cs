@@ -753,11 +753,11 @@ namespace Fly
                     }
                     if (b == Buttons.DPadUp)
                     {
-                        moved = selInfo[i].TryMoveGrid(0, 1);
+                        moved = selInfo[i].TryMoveGrid(0, -1);
                     }
                     if (b == Buttons.DPadDown)
                     {
-                        moved = selInfo[i].TryMoveGrid(0, -1);
+                        moved = selInfo[i].TryMoveGrid(0, 1);
                     }
                     if (moved)
                     {
