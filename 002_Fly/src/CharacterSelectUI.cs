@@ -406,7 +406,7 @@ namespace Fly
                 skilltreeUI.RefreshSkills(currSkilltree);
                 skilltreeUI.Visible = true;
             }
-            if (b == Buttons.LeftThumbstickLeft)
+            if (b == Buttons.LeftThumbstickLeft || b == Buttons.DPadLeft)
             {
                 AdvanceSelection(-1);
                 SoundMgr.PlaySound("Sound/buttonclick");
@@ -414,7 +414,7 @@ namespace Fly
                 // it.
                 currSkilltree = SavedData.GetSkilltreeFor(i, GetSelectedCharacterName());
             }
-            if (b == Buttons.LeftThumbstickRight)
+            if (b == Buttons.LeftThumbstickRight || b == Buttons.DPadRight)
             {
                 AdvanceSelection(1);
                 SoundMgr.PlaySound("Sound/buttonclick");

@@ -202,22 +202,22 @@ namespace Fly
 
         public void handleGamepadButtonDown(Buttons b)
         {
-            if (b == Buttons.LeftThumbstickDown)
+            if (b == Buttons.LeftThumbstickDown || b == Buttons.DPadDown)
             {
                 SoundMgr.PlaySound("Sound/buttonclick");
                 selectedRow --;
             }
-            if (b == Buttons.LeftThumbstickRight)
+            if (b == Buttons.LeftThumbstickRight || b == Buttons.DPadRight)
             {
                 SoundMgr.PlaySound("Sound/buttonclick");
                 selectedColumn ++;
             }
-            if (b == Buttons.LeftThumbstickLeft)
+            if (b == Buttons.LeftThumbstickLeft || b == Buttons.DPadLeft)
             {
                 SoundMgr.PlaySound("Sound/buttonclick");
                 selectedColumn--;
             }
-            if (b == Buttons.LeftThumbstickUp)
+            if (b == Buttons.LeftThumbstickUp || b == Buttons.DPadUp)
             {
                 SoundMgr.PlaySound("Sound/buttonclick");
                 selectedRow ++;
