@@ -17,17 +17,6 @@ namespace Fly.Tests
 
         static Player P0 { get { return Structure.PlayerMap[0]; } }
 
-        /// <summary>The keyboard player's airship heads for the mouse, from a point 80 below it.</summary>
-        static void Steer(Vector2 world, int frames)
-        {
-            for (int i = 0; i < frames; i++)
-            {
-                Vector2 s = ViewContext.Active.camera.WorldToScreen(world + new Vector2(0, 80));
-                Mouse.SetPosition((int)s.X, (int)s.Y);
-                GameHost.Step();
-            }
-        }
-
         static int SavedPlayCount()
         {
             XDocument save = XDocument.Load(Path.Combine(GameHost.SaveFolder, "savegame.sav"));
@@ -80,7 +69,7 @@ namespace Fly.Tests
             float cost = P0.FindSlotByName("Cannon Tower").GetCost();
             void BuyCannonTower()
             {
-                Steer(P0.HQ.Position + new Vector2(0, -60), 60);
+                CampaignTests.Steer(P0.HQ.Position + new Vector2(0, -60), 60);
                 GameHost.Press(Keys.X, 5);
                 Assert.Same(P0.HQ, P0.SelectedStructure);
                 GameHost.StepUntil(() =>
@@ -103,12 +92,12 @@ namespace Fly.Tests
             BuyCannonTower();
 
             // X over open ground in the player's territory drops it there; it builds, then X selects it.
-            Steer(P0.HQ.Position + new Vector2(200, -150), 40);
+            CampaignTests.Steer(P0.HQ.Position + new Vector2(200, -150), 40);
             GameHost.Press(Keys.X, 2);
             Assert.Null(P0.slotToFire);
             CannonTower tower = (CannonTower)P0.Structures.Find(s => ((Structure)s).key == Structure.Key.CannonTower);
             GameHost.StepUntil(() => tower.FullyBuilt && tower.IsReady, 400);
-            Steer(tower.Position + new Vector2(0, -100), 30);
+            CampaignTests.Steer(tower.Position + new Vector2(0, -100), 30);
             GameHost.Press(Keys.X, 2);
             Assert.Same(tower, P0.SelectedStructure);
 
