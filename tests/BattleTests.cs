@@ -114,6 +114,12 @@ namespace Fly.Tests
             GameHost.StepUntil(() => GOUpdater.GetAllObjsByType(CannonObjType.Shot).Count == 0, 300);
             Assert.True(Terrain.GetCoverage(ahead) < ground, "the shot blasted no ground");
 
+            // Space (Y) upgrades the selected tower once there is gold for it.
+            float upgrade = tower.DefinitionSlot.GetCost(1);
+            GameHost.StepUntil(() => P0.Gold >= upgrade, 2000);
+            GameHost.Press(Keys.Space, 2);
+            GameHost.StepUntil(() => tower.Level == 1, 600);
+
             // The AI builds out toward the player and fires back: its shots damage a building.
             List<Structure> buildings = P0.Structures.ConvertAll(s => (Structure)s);
             FieldInfo damageGiver = typeof(Structure).GetField("lastDamageGiver", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -125,8 +131,8 @@ namespace Fly.Tests
             Assert.Same(P0, ((MultiplayerEndState)GameState.Active).winner);
             Assert.Equal(playCount + 1, SavedPlayCount());
             GameHost.Press(Keys.Enter, 30);
-            // The cost shown counts what was paid for cards (both purchases here, one refunded).
-            Assert.InRange(int.Parse(EndSheetText("Left", "CostText")), cost, 2 * cost);
+            // The cost shown counts what was paid for cards and upgrades (both purchases here, one refunded).
+            Assert.InRange(int.Parse(EndSheetText("Left", "CostText")), cost + upgrade, 2 * cost + upgrade);
             GameHost.Press(Keys.Enter, 2);
             GameHost.StepUntil(() => GameState.Active is LevelSelectState, 300);
 
