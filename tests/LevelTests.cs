@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
+using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Fly.Tests
 {
@@ -12,9 +11,6 @@ namespace Fly.Tests
     [Collection("Game")]
     public class LevelTests
     {
-        readonly ITestOutputHelper output;
-        public LevelTests(ITestOutputHelper o) { output = o; }
-
         static readonly FieldInfo NextState = typeof(GameState).GetField("nextState", BindingFlags.NonPublic | BindingFlags.Instance);
         static readonly FieldInfo Script = typeof(PlayingState).GetField("campaignScript", BindingFlags.NonPublic | BindingFlags.Instance);
         static readonly FieldInfo Stage = typeof(Campaign.Script).GetField("stage", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -45,30 +41,33 @@ namespace Fly.Tests
             MatchMaker.preferredWorld = level;
         }
 
+        /// <summary>
+        /// Each level's script plays its intro, then is won as every script but the intro's is:
+        /// the enemy base falls (through the game's own damage) and the campaign end screen follows.
+        /// </summary>
         [Fact]
-        public void EveryCampaignLevelLoadsAndItsScriptPlaysThroughItsIntro()
+        public void EveryCampaignLevelLoadsItsScriptPlaysThroughItsIntroAndIsWonWhenTheEnemyBaseFalls()
         {
             GameHost.StepUntil(() => GameState.Active is TitleState);
+            string file = Path.Combine(GameHost.SaveFolder, "savegame.sav");
+            byte[] kept = File.Exists(file) ? File.ReadAllBytes(file) : null;
             try
             {
                 foreach (Levels.LevelInfo info in Levels.levelInfos)
                 {
-                    var sw = Stopwatch.StartNew();
                     LoadLevel(info.filename);
                     string script = WorldManager.world.campaignScript;
-                    output.WriteLine(info.filename + " load " + sw.ElapsedMilliseconds);
                     if (script == null)
                         continue;
                     SwitchTo(GameStateType.Campaign);
                     Campaign.Script running = (Campaign.Script)Script.GetValue(GameState.Active);
                     Assert.Equal("Fly.Campaign." + script, running.GetType().FullName);
-                    int n = 0, idle = 0, f = 0;
-                    for (; f < 1500 && !(bool)IntroDone.GetValue(running); f++)
+                    int idle = 0;
+                    for (int f = 0; f < 1500 && !(bool)IntroDone.GetValue(running); f++)
                     {
                         if ((int)Stage.GetValue(running) != 2 || Writer.IsWaitingOnSubmitButton() || idle > 10)
                         {
                             GameHost.Press(Keys.Enter, 0);
-                            n++;
                             idle = 0;
                         }
                         else
@@ -77,17 +76,28 @@ namespace Fly.Tests
                             idle++;
                         }
                     }
-                    output.WriteLine(info.filename + " presses " + n + " frames " + f + " ms " + sw.ElapsedMilliseconds);
                     Assert.True((bool)IntroDone.GetValue(running), info.filename + " intro");
                     GameHost.Step(10);
                     Assert.False(PlayingState.winConditionMet, info.filename + " won at the start");
-                    output.WriteLine(info.filename + " played " + sw.ElapsedMilliseconds);
+                    if (!(running is Campaign.IntroAirship))
+                    {
+                        Structure enemy = Structure.PlayerMap[1].HQ;
+                        enemy.TakeDamage(enemy.Life, 0);
+                        GameHost.StepUntil(() =>
+                        {
+                            if (Writer.IsWaitingOnSubmitButton())
+                                GameHost.Press(Keys.Enter, 0);
+                            return GameState.Active is CampaignEndState;
+                        }, 3000);
+                    }
                     SwitchTo(GameStateType.MainMenu);
-                    output.WriteLine(info.filename + " back " + sw.ElapsedMilliseconds);
                 }
             }
             finally
             {
+                if (kept != null)
+                    File.WriteAllBytes(file, kept);
+                SavedData.Load();
                 if (!(GameState.Active is TitleState))
                     SwitchTo(GameStateType.MainMenu);
             }
