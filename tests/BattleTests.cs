@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
 using Microsoft.Xna.Framework;
@@ -114,11 +115,39 @@ namespace Fly.Tests
             GameHost.StepUntil(() => GOUpdater.GetAllObjsByType(CannonObjType.Shot).Count == 0, 300);
             Assert.True(Terrain.GetCoverage(ahead) < ground, "the shot blasted no ground");
 
-            // Space (Y) upgrades the selected tower once there is gold for it.
-            float upgrade = tower.DefinitionSlot.GetCost(1);
-            GameHost.StepUntil(() => P0.Gold >= upgrade, 2000);
-            GameHost.Press(Keys.Space, 2);
-            GameHost.StepUntil(() => tower.Level == 1, 600);
+            // Space (Y) upgrades the tower once there is gold for it, twice, for its longest range.
+            float upgrade = 0;
+            for (int level = 1; level <= 2; level++)
+            {
+                float price = tower.DefinitionSlot.GetCost(level);
+                upgrade += price;
+                GameHost.StepUntil(() => P0.Gold >= price, 3000);
+                GameHost.Press(Keys.Space, 2);
+                GameHost.StepUntil(() => tower.Level == level, 600);
+            }
+
+            // Selected again, W+D swings the barrel up to the right at full charge; D lowers it
+            // until the arc the game previews comes down on the AI's nearest building; X fires
+            // and the shot damages it.
+            Structure target = Structure.PlayerMap[1].Structures.ConvertAll(s => (Structure)s).OrderBy(s => s.Position.X).First();
+            float Landing()
+            {
+                Vector2[] arc = new Vector2[100];
+                float[] angles = new float[100];
+                tower.cannon.GetShotPositions(ref arc, ref angles, tower.ChargeTime, tower.cannon.FireAngle, tower.ActiveSlot.key, 100);
+                return arc.First(p => p.Y > target.Position.Y - 20).X;
+            }
+            CampaignTests.Steer(tower.Position + new Vector2(0, -100), 30);
+            GameHost.Press(Keys.X, 2);
+            Assert.Same(tower, P0.SelectedStructure);
+            HeldKeys.Add(Keys.W);
+            HeldKeys.Add(Keys.D);
+            GameHost.Step(90);
+            HeldKeys.Remove(Keys.W);
+            GameHost.StepUntil(() => Landing() <= target.Position.X, 300);
+            HeldKeys.Clear();
+            GameHost.Press(Keys.X, 1);
+            GameHost.StepUntil(() => target.Life < target.MaxLife, 600);
 
             // The AI builds out toward the player and fires back: its shots damage a building.
             List<Structure> buildings = P0.Structures.ConvertAll(s => (Structure)s);
