@@ -13,8 +13,6 @@ namespace Fly.Tests
     [Collection("Game")]
     public class BattleTests
     {
-        static readonly List<Keys> HeldKeys = (List<Keys>)typeof(Keyboard)
-            .GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
         static Player P0 { get { return Structure.PlayerMap[0]; } }
 
@@ -98,15 +96,19 @@ namespace Fly.Tests
             Assert.Null(P0.slotToFire);
             CannonTower tower = (CannonTower)P0.Structures.Find(s => ((Structure)s).key == Structure.Key.CannonTower);
             GameHost.StepUntil(() => tower.FullyBuilt && tower.IsReady, 400);
-            CampaignTests.Steer(tower.Position + new Vector2(0, -100), 30);
-            GameHost.Press(Keys.X, 2);
-            Assert.Same(tower, P0.SelectedStructure);
+            void SelectTower()
+            {
+                CampaignTests.Steer(tower.Position + new Vector2(0, -100), 30);
+                GameHost.Press(Keys.X, 2);
+                Assert.Same(tower, P0.SelectedStructure);
+            }
+            SelectTower();
 
             // S+D turns the barrel down toward the ground ahead; X fires, and the shot blasts it away.
-            HeldKeys.Add(Keys.S);
-            HeldKeys.Add(Keys.D);
+            GameHost.HeldKeys.Add(Keys.S);
+            GameHost.HeldKeys.Add(Keys.D);
             GameHost.Step(30);
-            HeldKeys.Clear();
+            GameHost.HeldKeys.Clear();
             BoundingBox ahead = new BoundingBox(new Vector3(tower.Position.X + 30, tower.Position.Y - 200, 0),
                 new Vector3(tower.Position.X + 600, tower.Position.Y + 150, 0));
             float ground = Terrain.GetCoverage(ahead);
@@ -137,15 +139,13 @@ namespace Fly.Tests
                 tower.cannon.GetShotPositions(ref arc, ref angles, tower.ChargeTime, tower.cannon.FireAngle, tower.ActiveSlot.key, 100);
                 return arc.First(p => p.Y > target.Position.Y - 20).X;
             }
-            CampaignTests.Steer(tower.Position + new Vector2(0, -100), 30);
-            GameHost.Press(Keys.X, 2);
-            Assert.Same(tower, P0.SelectedStructure);
-            HeldKeys.Add(Keys.W);
-            HeldKeys.Add(Keys.D);
+            SelectTower();
+            GameHost.HeldKeys.Add(Keys.W);
+            GameHost.HeldKeys.Add(Keys.D);
             GameHost.Step(90);
-            HeldKeys.Remove(Keys.W);
+            GameHost.HeldKeys.Remove(Keys.W);
             GameHost.StepUntil(() => Landing() <= target.Position.X, 300);
-            HeldKeys.Clear();
+            GameHost.HeldKeys.Clear();
             GameHost.Press(Keys.X, 1);
             GameHost.StepUntil(() => target.Life < target.MaxLife, 600);
 
@@ -165,12 +165,7 @@ namespace Fly.Tests
             GameHost.Press(Keys.Enter, 2);
             GameHost.StepUntil(() => GameState.Active is LevelSelectState, 300);
 
-            GameHost.StepUntil(() =>
-            {
-                if (GameState.Active is LevelSelectState)
-                    GameHost.Press(Keys.LeftShift, 10);
-                return GameState.Active is TitleState;
-            }, 300);
+            TitleTests.LeaveMap();
         }
     }
 }

@@ -11,10 +11,7 @@ namespace Fly.Tests
     {
         static Player P0 { get { return Structure.PlayerMap[0]; } }
 
-        static Campaign.Script Script
-        {
-            get { return (Campaign.Script)typeof(PlayingState).GetField("campaignScript", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameState.Active); }
-        }
+        static Campaign.Script Script { get { return (Campaign.Script)LevelTests.Script.GetValue(GameState.Active); } }
 
         /// <summary>The airship's point 80 below its centre heads for the mouse, held over a point of the world.</summary>
         internal static void Steer(Vector2 world, int frames)
@@ -96,15 +93,10 @@ namespace Fly.Tests
             GameHost.Press(Keys.Enter, 60);
             GameHost.StepUntil(() => GameState.Active is CampaignState, 600);
             Assert.Equal("Fly.Campaign.FreeLab", Script.GetType().FullName);
-            FieldInfo introDone = typeof(Campaign.Script).GetField("introDone", BindingFlags.NonPublic | BindingFlags.Instance);
             foreach (Keys answer in new[] { Keys.Enter, Keys.LeftShift })
             {
                 GameHost.StepUntil(() => GameState.Active is CampaignState && P0.HQ != null && !P0.HQ.Delete, 100);
-                GameHost.StepUntil(() =>
-                {
-                    GameHost.Press(Keys.Enter, 10);
-                    return (bool)introDone.GetValue(Script);
-                }, 200);
+                LevelTests.PlayIntro(Script);
                 P0.HQ.TakeDamage(P0.HQ.MaxLife * 10, 1);
                 GameHost.StepUntil(() => GameState.Active is CampaignLossState, 1500);
                 GameHost.Step(60);
@@ -113,12 +105,7 @@ namespace Fly.Tests
             }
             Assert.IsType<LevelSelectState>(GameState.Active);
             Assert.False(SavedData.IsLevelComplete(Levels.levelInfos[1].filename));
-            GameHost.StepUntil(() =>
-            {
-                if (GameState.Active is LevelSelectState)
-                    GameHost.Press(Keys.LeftShift, 10);
-                return GameState.Active is TitleState;
-            }, 300);
+            TitleTests.LeaveMap();
         }
     }
 }

@@ -12,9 +12,6 @@ namespace Fly.Tests
     [Collection("Game")]
     public class EditorTests
     {
-        // The keys the platform holds down, which Keyboard.GetState reports: Ctrl is read there.
-        static readonly List<Keys> HeldKeys = (List<Keys>)typeof(Keyboard)
-            .GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
         static Camera Camera { get { return ViewContext.Active.camera; } }
         static List<GameObj> Objs { get { return WorldManager.world.environmentObjs; } }
@@ -22,9 +19,9 @@ namespace Fly.Tests
         static void OpenEditor()
         {
             GameHost.StepUntil(() => GameState.Active is TitleState);
-            HeldKeys.Add(Keys.LeftControl);
+            GameHost.HeldKeys.Add(Keys.LeftControl);
             try { GameHost.Press(Keys.E); }
-            finally { HeldKeys.Remove(Keys.LeftControl); }
+            finally { GameHost.HeldKeys.Remove(Keys.LeftControl); }
             GameHost.StepUntil(() => GameState.Active is EditorState, 100);
         }
 
@@ -79,9 +76,9 @@ namespace Fly.Tests
                 Drag(Camera.WorldToScreen(moved.Position + new Vector2(0, -20)), new Vector2(40 * zoom, 0));
                 Assert.Equal(762.5f, moved.Position.X, 2f);
 
-                HeldKeys.Add(Keys.LeftControl);
+                GameHost.HeldKeys.Add(Keys.LeftControl);
                 try { Drag(Camera.WorldToScreen(Deposit(1062.5f).Position + new Vector2(0, -20)), new Vector2(-100 * zoom, 0)); }
-                finally { HeldKeys.Remove(Keys.LeftControl); }
+                finally { GameHost.HeldKeys.Remove(Keys.LeftControl); }
                 Assert.Equal(9, Objs.Count);
 
                 GameObj prop = Objs.Single(o => o.ClassName == "StaticProp");

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework.Input;
@@ -65,6 +66,12 @@ namespace Fly.Tests
             for (int i = 0; i < maxFrames && !condition(); i++)
                 Step();
             Assert.True(condition(), "condition not reached in " + maxFrames + " frames; state " + GameState.Active);
+        }
+
+        /// <summary>The keys the platform holds down, which Keyboard.GetState reports (held keys are read there).</summary>
+        internal static List<Keys> HeldKeys
+        {
+            get { return (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
         }
 
         /// <summary>A key pressed and released, a frame apart, through Game1's own key handlers.</summary>

@@ -12,9 +12,9 @@ namespace Fly.Tests
     public class LevelTests
     {
         static readonly FieldInfo NextState = typeof(GameState).GetField("nextState", BindingFlags.NonPublic | BindingFlags.Instance);
-        static readonly FieldInfo Script = typeof(PlayingState).GetField("campaignScript", BindingFlags.NonPublic | BindingFlags.Instance);
+        internal static readonly FieldInfo Script = typeof(PlayingState).GetField("campaignScript", BindingFlags.NonPublic | BindingFlags.Instance);
         static readonly FieldInfo Stage = typeof(Campaign.Script).GetField("stage", BindingFlags.NonPublic | BindingFlags.Instance);
-        static readonly FieldInfo IntroDone = typeof(Campaign.Script).GetField("introDone", BindingFlags.NonPublic | BindingFlags.Instance);
+        internal static readonly FieldInfo IntroDone = typeof(Campaign.Script).GetField("introDone", BindingFlags.NonPublic | BindingFlags.Instance);
 
         /// <summary>The switch Game1 makes on the active state's next state, as the states set it.</summary>
         internal static void SwitchTo(GameStateType type)
@@ -41,6 +41,26 @@ namespace Fly.Tests
             MatchMaker.preferredWorld = level;
         }
 
+        /// <summary>Enter through a script's intro, its dialogue and the stages that wait on it.</summary>
+        internal static void PlayIntro(Campaign.Script running)
+        {
+            int idle = 0;
+            for (int f = 0; f < 1500 && !(bool)IntroDone.GetValue(running); f++)
+            {
+                if ((int)Stage.GetValue(running) != 2 || Writer.IsWaitingOnSubmitButton() || idle > 10)
+                {
+                    GameHost.Press(Keys.Enter, 0);
+                    idle = 0;
+                }
+                else
+                {
+                    GameHost.Step();
+                    idle++;
+                }
+            }
+            Assert.True((bool)IntroDone.GetValue(running), running.GetType().Name + " intro");
+        }
+
         /// <summary>
         /// Each level's script plays its intro, then is won as every script but the intro's is:
         /// the enemy base falls (through the game's own damage) and the campaign end screen follows.
@@ -62,21 +82,7 @@ namespace Fly.Tests
                     SwitchTo(GameStateType.Campaign);
                     Campaign.Script running = (Campaign.Script)Script.GetValue(GameState.Active);
                     Assert.Equal("Fly.Campaign." + script, running.GetType().FullName);
-                    int idle = 0;
-                    for (int f = 0; f < 1500 && !(bool)IntroDone.GetValue(running); f++)
-                    {
-                        if ((int)Stage.GetValue(running) != 2 || Writer.IsWaitingOnSubmitButton() || idle > 10)
-                        {
-                            GameHost.Press(Keys.Enter, 0);
-                            idle = 0;
-                        }
-                        else
-                        {
-                            GameHost.Step();
-                            idle++;
-                        }
-                    }
-                    Assert.True((bool)IntroDone.GetValue(running), info.filename + " intro");
+                    PlayIntro(running);
                     GameHost.Step(10);
                     Assert.False(PlayingState.winConditionMet, info.filename + " won at the start");
                     if (!(running is Campaign.IntroAirship))

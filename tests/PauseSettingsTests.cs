@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework.Audio;
@@ -13,9 +12,6 @@ namespace Fly.Tests
     [Collection("Game")]
     public class PauseSettingsTests
     {
-        static readonly List<Keys> HeldKeys = (List<Keys>)typeof(Keyboard)
-            .GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        static readonly FieldInfo Script = typeof(PlayingState).GetField("campaignScript", BindingFlags.NonPublic | BindingFlags.Instance);
 
         static OptionsUI Menu { get { return (OptionsUI)typeof(PlayingState).GetField("options", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameState.Active); } }
         static SettingsUI Settings { get { return (SettingsUI)typeof(Game1).GetField("settings", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); } }
@@ -57,9 +53,9 @@ namespace Fly.Tests
 
         static void Hold(Keys key, int frames)
         {
-            HeldKeys.Add(key);
+            GameHost.HeldKeys.Add(key);
             try { GameHost.Step(frames); }
-            finally { HeldKeys.Remove(key); }
+            finally { GameHost.HeldKeys.Remove(key); }
             GameHost.Step();
         }
 
@@ -114,14 +110,14 @@ namespace Fly.Tests
                 GameHost.Step(90);
                 Assert.Equal(SavedData.settings.musicVolume, MusicPlaying, 2);
 
-                object script = Script.GetValue(GameState.Active);
+                object script = LevelTests.Script.GetValue(GameState.Active);
                 Pick("Restart");
-                GameHost.StepUntil(() => GameState.Active is CampaignState && Script.GetValue(GameState.Active) != script, 10);
+                GameHost.StepUntil(() => GameState.Active is CampaignState && LevelTests.Script.GetValue(GameState.Active) != script, 10);
                 Assert.False(Menu.Visible);
 
                 Pick("Quit to Level Select");
                 GameHost.StepUntil(() => GameState.Active is LevelSelectState, 10);
-                GameHost.StepUntil(() => { GameHost.Press(Keys.LeftShift); return GameState.Active is TitleState; }, 100);
+                TitleTests.LeaveMap();
 
                 StartLevel();
                 Pick("Quit to Main Menu");

@@ -38,6 +38,17 @@ namespace Fly.Tests
             GameHost.Press(Keys.Enter);
         }
 
+        /// <summary>Shift (B) on the level select map goes back to the title, once the map takes input.</summary>
+        internal static void LeaveMap()
+        {
+            GameHost.StepUntil(() =>
+            {
+                if (GameState.Active is LevelSelectState)
+                    GameHost.Press(Keys.LeftShift, 10);
+                return GameState.Active is TitleState;
+            }, 300);
+        }
+
         [Fact]
         public void LoadingEndsOnTheTitleWhoseMenuSelectsWithTheArrowKeys()
         {
