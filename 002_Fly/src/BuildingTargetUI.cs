@@ -28,7 +28,7 @@ namespace Fly
         {
             targeter = new Sprite("circleaim2");
             line = new Sprite("MiscArt/arrowuifill");
-            arrowTip = new Sprite("arrowDir3");
+            arrowTip = new Sprite("arrowdir3");
 
             actionLabel = new TextSprite();
             actionLabel.SetFont("SoupOfJustice50", Game1.content);
