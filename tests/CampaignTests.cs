@@ -57,6 +57,10 @@ namespace Fly.Tests
             // balloon to widen the territory, until the level's quiet victory.
             for (int i = 0; i < 12; i++)
                 GameHost.Press(Keys.Enter, 20);
+            // Play has begun, and the dialogue's portraits have left.
+            UIElement ui = (UIElement)typeof(Campaign.Script).GetField("campaignUI", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Script);
+            Assert.True((bool)LevelTests.IntroDone.GetValue(Script));
+            Assert.False(ui.GetElementByName("player1").Visible || ui.GetElementByName("player2").Visible);
             Steer(P0.commander.Position + new Vector2(0, -300), 120);
             GameHost.Step(200);
             var deposits = GOUpdater.GetAllObjsByType(CannonObjType.GoldDeposit);

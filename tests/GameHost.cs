@@ -24,8 +24,9 @@ namespace Fly.Tests
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             string data = Path.Combine(Path.GetTempPath(), "fly-tests-" + Environment.ProcessId);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
-            SaveFolder = Path.Combine(data, "XnaStorage", "StorageCannonBrawl");
-            Directory.CreateDirectory(SaveFolder);
+            // The game's own storage call makes its save folder, the one folder there.
+            SavedData.GetContainer().Dispose();
+            SaveFolder = Directory.GetDirectories(Path.Combine(data, "XnaStorage"))[0];
             File.WriteAllText(Path.Combine(SaveFolder, "settings.sav"),
                 "<?xml version=\"1.0\"?><SettingsData><fullscreen>false</fullscreen></SettingsData>");
             Game = new Game1();

@@ -62,6 +62,27 @@ namespace Fly.Tests
         }
 
         /// <summary>
+        /// The Rainy Village's enemy AI flies its commander to its Sapper School and fires it: a
+        /// bomb bot sets out, as the AI does with each building it activates.
+        /// </summary>
+        [Fact]
+        public void TheEnemyAIReachesAndFiresItsSapperSchool()
+        {
+            GameHost.StepUntil(() => GameState.Active is TitleState);
+            try
+            {
+                LoadLevel("rescuevillage");
+                SwitchTo(GameStateType.Campaign);
+                PlayIntro((Campaign.Script)Script.GetValue(GameState.Active));
+                GameHost.StepUntil(() => GOUpdater.GetAllObjsByType(CannonObjType.SiegerShot).Count > 0, 3000);
+            }
+            finally
+            {
+                SwitchTo(GameStateType.MainMenu);
+            }
+        }
+
+        /// <summary>
         /// Each level's script plays its intro, then is won as every script but the intro's is:
         /// the enemy base falls (through the game's own damage) and the campaign end screen follows.
         /// </summary>

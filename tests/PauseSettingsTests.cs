@@ -20,14 +20,21 @@ namespace Fly.Tests
         /// <summary>Up steps through the settings panel's rows until the named one is selected.</summary>
         static void Row(string name)
         {
-            Func<string> selected = () => ((UIElement)typeof(SettingsUI).GetField("container", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Settings))
-                .GetChild((int)typeof(SettingsUI).GetField("selectedSetting", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Settings)).Name;
             GameHost.StepUntil(() =>
             {
-                if (selected() != name)
+                if (Selected != name)
                     GameHost.Press(Keys.Up);
-                return selected() == name;
+                return Selected == name;
             }, 20);
+        }
+
+        static string Selected
+        {
+            get
+            {
+                return ((UIElement)typeof(SettingsUI).GetField("container", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Settings))
+                    .GetChild((int)typeof(SettingsUI).GetField("selectedSetting", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Settings)).Name;
+            }
         }
 
         static void StartLevel()
@@ -141,7 +148,12 @@ namespace Fly.Tests
                 TitleTests.OpenTitleMenu();
                 TitleTests.Choose("Settings");
                 Assert.True(SettingsOpen);
+                // The rows run downward from Fullscreen: Down selects the next, Up the one before.
                 Row("Old Graphics Card Mode");
+                GameHost.Press(Keys.Up);
+                Assert.Equal("Fullscreen", Selected);
+                GameHost.Press(Keys.Down);
+                Assert.Equal("Old Graphics Card Mode", Selected);
                 GameHost.Press(Keys.Right);
                 Row("Sound Effects Volume");
                 Hold(Keys.Right, 30);

@@ -198,15 +198,15 @@ namespace Fly
                 this.Visible = false;
             }
 
-            // Up increments the index, and the index wraps at both ends below.
+            // Rows are laid out downward from index 0, so Up decrements the index; it wraps at both ends below.
             if (buttons == Buttons.DPadUp)
             {
-                selectedSetting++;
+                selectedSetting--;
                 SoundMgr.PlaySound("Sound/whoosh", .35f, .25f);
             }
             if (buttons == Buttons.DPadDown)
             {
-                selectedSetting--;
+                selectedSetting++;
                 SoundMgr.PlaySound("Sound/whoosh", .35f, -.25f);
             }
             if (selectedSetting >= container.NumChildren)

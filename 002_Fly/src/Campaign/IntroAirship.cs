@@ -190,7 +190,8 @@ namespace Fly.Campaign
                     NextStage();
                 }
             }
-            else if (stage == 3)
+            // Stage 3 waits one frame, until the base's stage 3 step has hidden the portraits.
+            else if (stage == 3 && !campaignUI.GetElementByName("player1").Visible)
             {
                 cam.SetDesiredZoom(1.2f);
                 // The ship is snapped back to its start point before the ready effect plays around
