@@ -386,7 +386,8 @@ namespace Fly
             }
 
             Vector2 dir = this.pathPoints[this.currPathPoint] - myctr;
-            dir.Normalize();
+            // A centre exactly on the path point has no direction (normalizing zero gives NaN).
+            if (dir != Vector2.Zero) dir.Normalize();
             if (this.stage == -2)
             {
                 this.speed = 0f;
