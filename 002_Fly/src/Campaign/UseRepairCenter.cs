@@ -102,10 +102,10 @@ namespace Fly.Campaign
          bool playerRepair = false;
          for (int j = 0; j < playah.Structures.Count; j++)
          {
-            // Repair centers are skipped, so the hint only shows for other damaged buildings. It
-            // expects a repair center to exist, because GetStructure's result is used directly
-            // below.
-            if (!(playah.Structures[j] is RepairCenter) && (playah.Structures[j] as Structure).Life / (playah.Structures[j] as Structure).MaxLife < .5f)
+            // Repair centers are skipped, so the hint only shows for other damaged buildings, and
+            // only while a repair center stands to point at.
+            if (!(playah.Structures[j] is RepairCenter) && (playah.Structures[j] as Structure).Life / (playah.Structures[j] as Structure).MaxLife < .5f
+                && playah.GetStructure(Structure.Key.RepairCenter) != null)
             {
                playerRepair = true;
             }
