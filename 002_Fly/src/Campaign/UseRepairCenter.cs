@@ -102,16 +102,15 @@ namespace Fly.Campaign
          bool playerRepair = false;
          for (int j = 0; j < playah.Structures.Count; j++)
          {
-            // Repair centers are skipped, so the hint only shows for other damaged buildings, and
-            // only while a repair center stands to point at.
-            if (!(playah.Structures[j] is RepairCenter) && (playah.Structures[j] as Structure).Life / (playah.Structures[j] as Structure).MaxLife < .5f
-                && playah.GetStructure(Structure.Key.RepairCenter) != null)
+            // Repair centers are skipped, so the hint only shows for other damaged buildings.
+            if (!(playah.Structures[j] is RepairCenter) && (playah.Structures[j] as Structure).Life / (playah.Structures[j] as Structure).MaxLife < .5f)
             {
                playerRepair = true;
             }
          }
 
-         if (playerRepair)
+         // The hint points at the repair center, so it shows only while one stands.
+         if (playerRepair && playah.GetStructure(Structure.Key.RepairCenter) != null)
          {
             PointArrowAt(playah.GetStructure(Structure.Key.RepairCenter).Position);
             goalShower.ShowGoal("Repair buildings with the repair center!");
