@@ -404,7 +404,7 @@ namespace Fly
         {
             for (int i = 0; i < NumSystems; ++i)
             {
-                if (systems[i].Settings.textureReference == null)
+                if (systems[i] != null && systems[i].Settings.textureReference == null)
                 {
                     string name = GetFullPathForFile(systems[i].Settings.textureName, contentDir);
                     FileStream fs = new FileStream(name, FileMode.Open, FileAccess.Read);
@@ -686,9 +686,8 @@ namespace Fly
         {
             set
             {
-                // Goes over the whole array rather than numSystems, so it also reaches slots past
-                // the live count.
-                for (int i = 0; i < systems.Length; ++i)
+                // Goes over numSystems only, so slots past the live count are not touched.
+                for (int i = 0; i < numSystems; ++i)
                 {
                     if (systems[i] != null)
                     {
