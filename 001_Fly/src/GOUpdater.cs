@@ -61,6 +61,7 @@ namespace Fly
 		public static void Shutdown()
 		{
 			goIdMap.Clear();
+			typeMap.Clear();
 			
 			for (int i=0; i<goList.Length; i++)
 			{
@@ -87,6 +88,7 @@ namespace Fly
 		}
 		
 		public static bool PauseCollisions = false;
+		private static HashSet<Tuple<GameObj, GameObj>> collidedPairs = new HashSet<Tuple<GameObj, GameObj>>();
 		
 		public static void Initialize(Vector2 startPos, float sectorWidth, float sectorHeight, float worldWidth, float worldHeight)
 		{
@@ -362,6 +364,7 @@ namespace Fly
 		public static void Update(float delta)
 		{
 			int collisionTests = 0;
+			collidedPairs.Clear();
 			for(int i=0; i<sectorsX; i++)
 			{	
 				for(int j=0; j<sectorsY; j++)
@@ -376,8 +379,7 @@ namespace Fly
 						if(!gameObjK.NoCollide && !gameObjK.Delete)
 						{
 							// Each pair is tested once per shared sector. A pair that shares two
-							// sectors gets DoCollision twice, and colList makes the second call
-							// harmless.
+							// sectors is handled only once per frame.
 							for(int l = k+1; l < count; l++)
 							{
 								GameObj gameObjL = sectors[secIndex].colList[l];
@@ -390,16 +392,21 @@ namespace Fly
 									if(valid)
 									{
 										ContainmentType containment = gameObjK.BBox.Contains(sectors[secIndex].colList[l].BBox);
-										if(containment != ContainmentType.Disjoint && !PauseCollisions)
+										if(containment != ContainmentType.Disjoint && !PauseCollisions
+											&& !collidedPairs.Contains(Tuple.Create(gameObjL, gameObjK)) && collidedPairs.Add(Tuple.Create(gameObjK, gameObjL)))
 										{
 											for(int n = 0; n < GameObj.collisionHandlers.Count; n++)
 											{
 												GameObj.CollisionEntry entry = GameObj.collisionHandlers[n];
-												if((gameObjL.IsType(entry.objA) && gameObjK.IsType(entry.objB)) || (gameObjL.IsType(entry.objB) && gameObjK.IsType(entry.objA)))
+												if(gameObjL.IsType(entry.objA) && gameObjK.IsType(entry.objB))
 												{
-													// Handlers are called with L first and K second,
-													// whichever of objA or objB matched.
+													// Handlers are called with the objA match first
+													// and the objB match second.
 													entry.handler(gameObjL, gameObjK);
+												}
+												else if(gameObjL.IsType(entry.objB) && gameObjK.IsType(entry.objA))
+												{
+													entry.handler(gameObjK, gameObjL);
 												}
 											}
 											gameObjL.DoCollision(gameObjK);
@@ -449,6 +456,7 @@ namespace Fly
 					goList[i] = goList[endOfArray-1];
 					goList[endOfArray-1].obj = tempObj;
 					endOfArray--;
+					i--;
 				}
 				else
 				{
