@@ -229,10 +229,12 @@ namespace Fly
 				props.Add("Rotation", this.Renderable.Rotation.ToString());
 				props.Add("Z", this.Renderable.Z.ToString());
 				props.Add("Color", this.Renderable.Color.ToVector4().ToString());
-				// These two lines assume the renderable is a Sprite; a different Renderable makes
-				// the cast null and this line throws.
-				props.Add("Texture", (this.Renderable as Sprite).TextureName.ToString());
-			    props.Add("Origin", (this.Renderable as Sprite).Origin.ToString());
+				// These two lines apply only when the renderable is a Sprite.
+				if(this.Renderable is Sprite)
+				{
+					props.Add("Texture", (this.Renderable as Sprite).TextureName.ToString());
+				    props.Add("Origin", (this.Renderable as Sprite).Origin.ToString());
+				}
 			}
 			
 			// The Add calls throw if the dictionary already holds these keys.
