@@ -193,9 +193,9 @@ namespace Fly
                     if (vibTime[i] > 0)
                     {
                         vibTime[i] -= delta;
-                        // Vibration stops once the countdown goes below zero; a zero time never
+                        // Vibration stops once the countdown reaches zero or below; a zero time never
                         // starts the countdown.
-                        if (vibTime[i] < 0)
+                        if (vibTime[i] <= 0)
                             GamePad.SetVibration((PlayerIndex)i, 0, 0);
                     }
                     int dir;
