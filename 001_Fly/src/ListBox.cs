@@ -140,9 +140,9 @@ namespace Fly
         
         public override void Update(float delta)
         {
-            // Only the first gamepad's sticks are read here, whatever playerIndex holds. holdTrig
+            // Only this list's player's sticks move it, and only while it has focus. holdTrig
             // makes each push move one row until both sticks return exactly to zero.
-            if (GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.Y < 0 || GamePad.GetState(PlayerIndex.One).ThumbSticks.Right.Y < 0)
+            if (this.Focus && (GamePad.GetState(this.playerIndex).ThumbSticks.Left.Y < 0 || GamePad.GetState(this.playerIndex).ThumbSticks.Right.Y < 0))
             {
                 if (!holdTrig)
                 {
@@ -150,7 +150,7 @@ namespace Fly
                     this.SelectedIndex++;
                 }
             }
-            if (GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.Y > 0 || GamePad.GetState(PlayerIndex.One).ThumbSticks.Right.Y > 0)
+            if (this.Focus && (GamePad.GetState(this.playerIndex).ThumbSticks.Left.Y > 0 || GamePad.GetState(this.playerIndex).ThumbSticks.Right.Y > 0))
             {
                 if (!holdTrig)
                 {
@@ -161,7 +161,7 @@ namespace Fly
 
             // The release test wants an exact zero on both sticks, so a stick resting slightly off
             // centre keeps holdTrig set and blocks further moves.
-            if (GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.Y == 0 && GamePad.GetState(PlayerIndex.One).ThumbSticks.Right.Y == 0)
+            if (GamePad.GetState(this.playerIndex).ThumbSticks.Left.Y == 0 && GamePad.GetState(this.playerIndex).ThumbSticks.Right.Y == 0)
                 holdTrig = false;
 
             for (int i = 0; i < items.Count; i++)
