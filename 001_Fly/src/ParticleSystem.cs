@@ -588,9 +588,9 @@ namespace Fly
 				}
 				else
 				{
-					// The ppf >= 0 test lets one particle more than the count through per frame.
+					// Only as many particles as are due are emitted per frame.
 					// Slots that have once died are never emitted again until Start resets them.
-					if (particles[i].life == float.MinValue && ppf >= 0)
+					if (particles[i].life == float.MinValue && ppf > 0)
 						{
 							timeSinceEmission = 0;
 							ppf--;
@@ -610,15 +610,15 @@ namespace Fly
 
 					// prog goes from 0 at birth to 1 at death.
 					float prog = 1.0f - MoreMath.Clamp((particles[i].life / particles[i].maxLife), 0, 1);
-					// Size keys use Length+1 segments, unlike color and alpha. For example, 3 keys
-					// give 4 segments, and the last quarter holds the final key.
-					int min = (int)((settings.sizeFunc.Length + 1) * prog);
+					// Size keys use Length segments, like color and alpha. For example, 3 keys
+					// give 3 segments, and the last third holds the final key.
+					int min = (int)(settings.sizeFunc.Length * prog);
 					Vector2 s = particles[i].baseScale * settings.sizeFunc[settings.sizeFunc.Length - 1];
 					if (min + 1 < settings.sizeFunc.Length)
 					{
 						Vector2 from = settings.sizeFunc[min];
 						Vector2 to = settings.sizeFunc[min + 1];
-						float dist = (particles[i].maxLife / (settings.sizeFunc.Length + 1));
+						float dist = (particles[i].maxLife / (settings.sizeFunc.Length));
 						float newprog1 = ((particles[i].maxLife - particles[i].life) - dist * (min));
 						float newprog = (newprog1) / (dist);
 						s = particles[i].baseScale * Vector2.Lerp(from, to, newprog);
