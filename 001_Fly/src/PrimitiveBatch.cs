@@ -126,6 +126,7 @@ namespace Fly
 			basicEffect.DiffuseColor = vs.Color.ToVector3();
 			basicEffect.Alpha = ((float)vs.Color.A) / 255f;
 			basicEffect.Texture = vs.Texture;
+			basicEffect.CurrentTechnique.Passes[0].Apply();
 
 			device.BlendState = GBlendState.ModeToState(vs.BlendMode);
 
