@@ -155,6 +155,7 @@ namespace Fly
 			{
 				inst = i;
 				instances.Add(this);
+				UpdateVolume();
 			}
 
 			public void Play()
