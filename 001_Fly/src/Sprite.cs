@@ -154,6 +154,8 @@ namespace Fly
 		{
 			textureID           = s.textureID;
 			texture             = s.texture;
+			origTexX            = s.origTexX;
+			origTexY            = s.origTexY;
 			numAnimations       = s.numAnimations;
 			numFrames           = s.numFrames;
 			origin              = s.origin; 
@@ -220,7 +222,7 @@ namespace Fly
 			{
 				if (Texture != null)
 				{
-					scale.X = value.X / textureWidth;
+					scale.X = value.X * NumOfFrames / textureWidth;
 					scale.Y = value.Y / (textureHeight / NumOfAnimations);
 					RecalcBBox();
 				}
@@ -335,7 +337,7 @@ namespace Fly
 
                     // Put also with a different slash.
                     sub = sub.Replace('\\', '/');
-                    spriteSheetLookup.Add(sub, entry);
+                    spriteSheetLookup[sub] = entry;
 
                 }
 
@@ -364,6 +366,8 @@ namespace Fly
                 {
                     // Loads the texture
                     Texture = TextureMgr.GetTexture(name);
+                    origTexX = 0.0f;
+                    origTexY = 0.0f;
                 }
                 else
                 {
