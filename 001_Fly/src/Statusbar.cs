@@ -49,7 +49,7 @@ namespace Fly
                     over.SetTexture(value, content);
                 // Each pass steps to the next sibling element, so only the overTexture child is
                 // read; other children are skipped.
-                node = node.NextNode as XElement;
+                node = node.NextNode;
             }
             // The overlay copies the background's color and sits just above it in Z so it always
             // draws on top of it.
