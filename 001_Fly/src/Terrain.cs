@@ -318,6 +318,7 @@ namespace Fly
             }
             texelDatas = null;
             subdivs = -1;
+            terrains.Remove(this);
         }
 
         public static void DebugDisplay()
@@ -843,6 +844,10 @@ namespace Fly
                 }
                 t.m_terrainChuncks = null;
                 t.texelDatas = null;
+                if (t.terrainView != null)
+                {
+                    t.terrainView.Hide();
+                }
             }
             terrains.Clear();
         }
