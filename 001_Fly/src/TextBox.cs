@@ -92,10 +92,15 @@ namespace Fly
                     }
                     else
                     {
-                        // Two-letter names such as D5 yield their second character, giving the
-                        // digit; one-letter names yield the letter.
+                        // Digit key names such as D5 or NumPad5 yield their digit; other longer
+                        // names type nothing; one-letter names yield the letter.
                         if (keyName.Length > 1) // grab the respective key
-                            potentialLetter = keyName.ToString()[1];
+                        {
+                            if ((keyName.Length == 2 && keyName[0] == 'D' || keyName.StartsWith("NumPad")) && char.IsDigit(keyName[keyName.Length - 1]))
+                                potentialLetter = keyName[keyName.Length - 1];
+                            else
+                                return base.HandleKeyDown(key);
+                        }
                         else
                             potentialLetter = keyName.ToString()[0];
                         if (isShift)
@@ -202,8 +207,8 @@ namespace Fly
                 potentialLetterSprite.Scale = myText.Scale;
                 potentialLetterSprite.Text = potentialLetter.ToString();
 
-                // Sticks are read from player one, whichever playerIndex is set.
-                if (GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.Y < 0 || GamePad.GetState(PlayerIndex.One).ThumbSticks.Right.Y < 0)
+                // Sticks are read from the assigned playerIndex.
+                if (GamePad.GetState(playerIndex).ThumbSticks.Left.Y < 0 || GamePad.GetState(playerIndex).ThumbSticks.Right.Y < 0)
                 {
                     // holdTrig limits a held stick to one step; it is cleared only once both
                     // sticks return to exactly zero.
@@ -218,7 +223,7 @@ namespace Fly
                             potentialLetter = 'z';
                     }
                 }
-                if (GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.Y > 0 || GamePad.GetState(PlayerIndex.One).ThumbSticks.Right.Y > 0)
+                if (GamePad.GetState(playerIndex).ThumbSticks.Left.Y > 0 || GamePad.GetState(playerIndex).ThumbSticks.Right.Y > 0)
                 {
                     if (holdTrig == false)
                     {
@@ -230,7 +235,7 @@ namespace Fly
                             potentialLetter = 'z';
                     }
                 }
-                if (GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.Y == 0 && GamePad.GetState(PlayerIndex.One).ThumbSticks.Right.Y == 0)
+                if (GamePad.GetState(playerIndex).ThumbSticks.Left.Y == 0 && GamePad.GetState(playerIndex).ThumbSticks.Right.Y == 0)
                 {
                     holdTrig = false;
                 }
