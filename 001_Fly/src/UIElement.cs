@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using System.Xml.Linq;
+using System.Globalization;
 
 namespace Fly
 {
@@ -219,6 +220,7 @@ namespace Fly
             currIndex ++;           
             if (currIndex >= focusOrder.Count) currIndex = 0;
             UIElement next = root.GetElementByName(focusOrder[currIndex]);
+            if (next != null && curr != null) curr.Focus = false;
             SetFocus(next);
             return next;
         }
@@ -229,6 +231,7 @@ namespace Fly
             currIndex--;
             if (currIndex < 0) currIndex = focusOrder.Count - 1;
             UIElement prev = root.GetElementByName(focusOrder[currIndex]);
+            if (prev != null) curr.Focus = false;
             SetFocus(prev);
             return prev;
         }
@@ -862,24 +865,24 @@ namespace Fly
             }
                       
             {
-                builder.AppendLine("<element type=\"" + type + "\" name=\"" + name + "\">");
+                builder.AppendLine("<element type=\"" + type + "\" name=\"" + System.Security.SecurityElement.Escape(name) + "\">");
             }
             
             {                
-                builder.AppendLine("<pos>" + Position.X.ToString() + "," + Position.Y.ToString() + "</pos>");
+                builder.AppendLine("<pos>" + Position.X.ToString(CultureInfo.InvariantCulture) + "," + Position.Y.ToString(CultureInfo.InvariantCulture) + "</pos>");
             }
             
             {
                 builder.AppendLine("<color>" + Color.R.ToString() + "," + Color.G.ToString() + "," + Color.B.ToString() + "," + Color.A.ToString() + "</color>");
 
-                builder.AppendLine("<z>" + this.Sprite.Z.ToString() + "</z>");
+                builder.AppendLine("<z>" + this.Sprite.Z.ToString(CultureInfo.InvariantCulture) + "</z>");
             }            
 
             if (Text.Length > 0)
             {
                 String textColor = TextColor.R.ToString() + "," + TextColor.G.ToString() + "," + TextColor.B.ToString() + "," + TextColor.A.ToString();
                 String dropShadowColor = TextDropShadowColor.R.ToString() + "," + TextDropShadowColor.G.ToString() + "," + TextDropShadowColor.B.ToString() + "," + TextDropShadowColor.A.ToString();
-                builder.AppendLine("<text font=\"" + Font + "\" dropShadowDist=\"" + myText.DropShadowDist + "\" dropShadowColor=\"" + dropShadowColor + "\" color=\"" + textColor + "\" origin=\"" + TextOrigin.X.ToString() + "," + TextOrigin.Y.ToString() + "\" scale=\"" + TextScale.X.ToString() + "," + TextScale.Y.ToString() + "\">" + Text + "</text>");
+                builder.AppendLine("<text font=\"" + Font + "\" dropShadowDist=\"" + myText.DropShadowDist.ToString(CultureInfo.InvariantCulture) + "\" dropShadowColor=\"" + dropShadowColor + "\" color=\"" + textColor + "\" origin=\"" + TextOrigin.X.ToString(CultureInfo.InvariantCulture) + "," + TextOrigin.Y.ToString(CultureInfo.InvariantCulture) + "\" scale=\"" + TextScale.X.ToString(CultureInfo.InvariantCulture) + "," + TextScale.Y.ToString(CultureInfo.InvariantCulture) + "\">" + System.Security.SecurityElement.Escape(Text) + "</text>");
             }
 
             
@@ -889,7 +892,7 @@ namespace Fly
                 string t = transitions[i].type.ToString();
                 if (transitions[i].type == Transition.Type.Slide && doSlide)
                 {
-                    builder.AppendLine("<transition type=\"" + t + "\" offset=\"" + transitions[i].offset.X.ToString() + "," + transitions[i].offset.Y.ToString() + "\" speed=\"" + transitions[i].speed + "\" />");
+                    builder.AppendLine("<transition type=\"" + t + "\" offset=\"" + transitions[i].offset.X.ToString(CultureInfo.InvariantCulture) + "," + transitions[i].offset.Y.ToString(CultureInfo.InvariantCulture) + "\" speed=\"" + transitions[i].speed.ToString(CultureInfo.InvariantCulture) + "\" />");
                 }
             }
 
@@ -897,7 +900,7 @@ namespace Fly
             if (TextureName != null && TextureName.Length > 0)
             {
                 bool flipped = this.Sprite.SpriteEffects == SpriteEffects.FlipHorizontally;
-                builder.AppendLine("<texture horizontalFlip=\"" + flipped + "\" origin=\"" + mySprite.Origin.X.ToString() + "," + mySprite.Origin.Y.ToString() + ",\" size=\"" + Size.X.ToString() + "," + Size.Y.ToString() + "\" FramesXY=\"" + this.Sprite.NumOfFrames + "," + this.Sprite.NumOfAnimations + "\" CurrFrameXY=\"" + this.Sprite.CurrFrame + "," + this.Sprite.CurrAnimation + "\">" + TextureName + "</texture>");
+                builder.AppendLine("<texture horizontalFlip=\"" + flipped + "\" origin=\"" + mySprite.Origin.X.ToString(CultureInfo.InvariantCulture) + "," + mySprite.Origin.Y.ToString(CultureInfo.InvariantCulture) + ",\" size=\"" + Size.X.ToString(CultureInfo.InvariantCulture) + "," + Size.Y.ToString(CultureInfo.InvariantCulture) + "\" FramesXY=\"" + this.Sprite.NumOfFrames + "," + this.Sprite.NumOfAnimations + "\" CurrFrameXY=\"" + this.Sprite.CurrFrame + "," + this.Sprite.CurrAnimation + "\">" + TextureName + "</texture>");
             }            
 
             //Output children
