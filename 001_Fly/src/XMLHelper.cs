@@ -192,7 +192,7 @@ namespace Fly
 
 		public static string Unescape(string p)
 		{
-			StringBuilder str = new StringBuilder(p.Length, p.Length*2);
+			StringBuilder str = new StringBuilder(p.Length, Math.Max(1, p.Length*2));
 			str.Append(p);
 			str.Replace("\\n", "\n");
 
