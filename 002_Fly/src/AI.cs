@@ -528,6 +528,7 @@ namespace Fly
         {
             if (player.HQ != null && !player.HQ.Delete)
             {
+                blockedMine = false;
                 if (closestUncapturedMine != null)
                 {
                     // A deposit still in the ground must be shot free first, so an attack
