@@ -141,7 +141,17 @@ namespace Fly
 
             Structure.PlayerMap.TryGetValue(1, out oppo);
             if (oppo == owner)
-                oppo = owner;
+            {
+                oppo = null;
+                foreach (Player other in Structure.PlayerMap.Values)
+                {
+                    if (other != owner)
+                    {
+                        oppo = other;
+                        break;
+                    }
+                }
+            }
 
             // This indexer throws if the player id is missing, unlike the TryGetValue above. The
             // cannon hides while a building is being carried.
