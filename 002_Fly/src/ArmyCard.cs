@@ -108,6 +108,7 @@ namespace Fly
 			UIElement outerContainer = ui.GetElementByName("big card container");
 			Vector2 smallContsize = small.GetSize();
 			Vector2 smallIconContSize = small.GetElementByName("building").Size;
+			Vector2 smallIconContPos = small.GetElementByName("building").Position;
 
 			selectionGrid = new UIElement[gridWidth, gridHeight];
 
@@ -138,7 +139,7 @@ namespace Fly
 						new Vector2(tempTex.Width, tempTex.Height), smallIconContSize);
 
 					newSmall.GetElementByName("building").Size = newSize;
-					newSmall.GetElementByName("building").Position += 
+					newSmall.GetElementByName("building").Position = smallIconContPos +
 						new Vector2((smallIconContSize.X - newSize.X) * 0.5f,
 									(smallIconContSize.Y - newSize.Y) * 0.5f);
 
