@@ -92,8 +92,9 @@ namespace Fly
 
 
             // Flags the old barrel for deletion so repeated refreshes do not stack cannons in the
-            // updater.
-            if (cannon != null)
+            // updater. Only keys that build a new barrel below replace the old one.
+            bool replacesCannon = key == Fly.Structure.Key.CannonTower || key == Structure.Key.FrostTower || key == Structure.Key.MountainMaker || key == Structure.Key.MissileTower;
+            if (cannon != null && replacesCannon)
             {
                 cannon.Delete = true;
             }
@@ -108,11 +109,13 @@ namespace Fly
             {
                 cannon = new Cannon(playerID, barrel, null, null);
             }
-            // If the key is neither a three-part barrel key nor MissileTower, cannon may still
-            // hold the old instance already flagged for deletion, and it is added to the updater
-            // again.
-            cannon.ownerStructure = this;
-            GOUpdater.Add(cannon);
+            // If the key is neither a three-part barrel key nor MissileTower, the old instance is
+            // kept as it is and not added to the updater again.
+            if (replacesCannon)
+            {
+                cannon.ownerStructure = this;
+                GOUpdater.Add(cannon);
+            }
 
 
             // MaxPower rises with level. Keys not listed here, including FrostTower and
