@@ -107,8 +107,10 @@ namespace Fly
         {
             Player enemy = GetEnemyPlayer();
             if (enemy != null)
+            {
                 targetUI.objs = enemy.Structures;
-            targetUI.target = enemy.HQ;
+                targetUI.target = enemy.HQ;
+            }
             
             base.OnFirstUpdate();
         }
@@ -286,7 +288,8 @@ namespace Fly
         {
             BoundingBox newBounds = renderable.BoundingBox;
 
-            newBounds = MoreMath.Add(newBounds, targetUI.target.BBox);
+            if (targetUI.target != null)
+                newBounds = MoreMath.Add(newBounds, targetUI.target.BBox);
 
             return newBounds;
         }
