@@ -16,6 +16,7 @@ namespace Fly
         public Slot DefinitionSlot = null;
 
         public float speed;
+        private float appliedSpeedMod = 1;
 
         public override bool IsType(int type)
         {
@@ -68,6 +69,10 @@ namespace Fly
 
         public void UpdateStats()
         {
+            if (appliedSpeedMod != 0)
+                speed /= appliedSpeedMod;
+            appliedSpeedMod = 1;
+
             if (DefinitionSlot != null)
             {
                 life = DefinitionSlot.GetLife(level);
@@ -93,11 +98,12 @@ namespace Fly
 
             Player p;
             // Player modifiers apply last; for a non-Sieger, non-Actor unit, speed is scaled from
-            // whatever value it already held.
+            // its value with the previously applied modifier removed.
             if (Structure.PlayerMap.TryGetValue(owner, out p))
             {
                 life *= p.unitLifeMod;
                 speed *= p.unitSpeedMod;
+                appliedSpeedMod = p.unitSpeedMod;
                 attack *= p.unitAttackMod;
             }
         }
