@@ -49,6 +49,7 @@ namespace Fly
             UIElement cardContainer = buildUI.GetElementByName("CardContainer");
 
             Vector2 cardSize = defaultCard.GetSize();
+            slotUIData.Clear();
             for (int i = 0; i < player.availableSlots.Count; i++)
             {
                 Slot s = player.availableSlots[i];
@@ -77,11 +78,12 @@ namespace Fly
                     // spare vertical space, so it sits near the bottom.
                     newCard.GetElementByName("building").Position += new Vector2((imgSize.X - size.X) * 0.5f, (imgSize.Y - size.Y) * 0.9f);
                     newCard.Position = new Vector2(i*slotsize, 0);
-                    // slotUIData gets one entry per non-null slot and is appended on every refresh
-                    // without being cleared.
+                    // slotUIData gets one entry per non-null slot and is rebuilt on every refresh.
                     slotUIData.Add(new SlotUIData());
                 }
             }
+            if (selectedSlot >= cardContainer.NumChildren)
+                selectedSlot = 0;
             UIElement slotbg = buildUI.GetElementByName("slotback");
             UIElement tray = buildUI.GetElementByName("Tray");
             // Always five background slots, whatever the number of cards.
@@ -177,9 +179,9 @@ namespace Fly
         }
         public bool SelectNodeByKey(Structure.Key key)
         {
-            for (int i = 0; i < player.availableSlots.Count; i++)
+            for (int i = 0; i < buildUI.GetElementByName("CardContainer").NumChildren; i++)
             {
-                // Assumes card i matches slot i; this holds only when no slot is null.
+                // Walks the cards in the container, so i is a card index.
                 Slot s = player.FindSlotByName(buildUI.GetElementByName("CardContainer").GetChild(i).Name);
                 if (s != null)
                 {
@@ -237,6 +239,7 @@ namespace Fly
                 
                 buildUI.GetElementByName("A to pick").Show();
                 GameObj HQ = player.GetStructure(Structure.Key.HeadQuarters);
+                int cardIndex = 0;
 
 
                 for (int i = 0; i < player.availableSlots.Count; i++)
@@ -244,7 +247,8 @@ namespace Fly
                     Slot s = player.availableSlots[i];
                     if (s != null)
                     {
-                        UIElement card = buildUI.GetElementByName("CardContainer").GetChild(i);
+                        int c = cardIndex++;
+                        UIElement card = buildUI.GetElementByName("CardContainer").GetChild(c);
                         UIElement building = card.GetElementByName("building");
 
                             UIElement cardframe = card.GetElementByName("card");
@@ -259,9 +263,9 @@ namespace Fly
                             int costi = (int)slot.GetCost();
                             // The string is rebuilt only when the cost changes, which keeps
                             // allocations out of the per-frame path.
-                            if (costi != slotUIData[i].currCost)
+                            if (costi != slotUIData[c].currCost)
                             {
-                                slotUIData[i].currCost = costi;
+                                slotUIData[c].currCost = costi;
                                 StringBuilder sb = new StringBuilder(20, 20);
                                 sb.Append(costi);
                                 cost.Text = sb.ToString();
@@ -292,7 +296,7 @@ namespace Fly
 
                                 string text = Slot.GetCardColorForSlot(slot);
                                 cardframe.SetTexture(text);
-                                if (i != selectedSlot)
+                                if (c != selectedSlot)
                                     card.GetElementByName("dimmer").Sprite.Alpha = 75;
                                 else
                                     card.GetElementByName("dimmer").Sprite.Alpha = 0;
@@ -308,7 +312,7 @@ namespace Fly
 
                             card.GetElementByName("tooltip container").Hide();
 
-                            if (i != selectedSlot)
+                            if (c != selectedSlot)
                             {
                                 card.ScaleMod = Vector2.Lerp(card.ScaleMod, Vector2.One, delta * 40);
                             }
@@ -321,8 +325,8 @@ namespace Fly
                 if (buildUI.GetElementByName("CardContainer").NumChildren > 0)
                 {
 
-                    // Assumes selectedSlot is within range; the wrap in AdvanceSelection maintains
-                    // this.
+                    // Assumes selectedSlot is within range; the wrap in AdvanceSelection and the
+                    // reset in RefreshBuildUI maintain this.
                     UIElement selectedCard = buildUI.GetElementByName("CardContainer").GetChild(selectedSlot);
 
                     float selectPulse = (float)System.Math.Sin(totalTime * 10);
