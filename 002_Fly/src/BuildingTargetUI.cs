@@ -196,7 +196,7 @@ namespace Fly
 
             for (int i = 0; i < objs.Count; i++)
             {
-                if (!(objs[i] is TerritoryMarker) && objs[i] != ignore)
+                if (!(objs[i] is TerritoryMarker) && objs[i] != ignore && !objs[i].Delete)
                 {
                     Consider(objs[i], p, dir, ref minDist, ref temp);
                 }
