@@ -65,6 +65,7 @@ namespace Fly.Campaign
             ViewContext.Active.camera.Zoom = 1;
 
             playerStructCount = Structure.PlayerMap[0].Structures.Count;
+            workshop = Structure.PlayerMap[0].HQ;
 
             // No opening-book gold target and no aggression keep the AI passive until the script
             // releases it.
@@ -291,7 +292,7 @@ namespace Fly.Campaign
             {
                 built2ndShield = true;
 
-                if (enemy.ai.NumStructures(Structure.Key.ShieldTower) < 2)
+                if (enemy.ai.NumStructures(Structure.Key.CannonTower) < 2)
                 {
                     if(built2ndCannon == false)
                         enemy.ai.FetchAndBuildAt(new Vector2(1570, 840), enemy.FindSlotByKey(Structure.Key.CannonTower), delta);
@@ -368,8 +369,8 @@ namespace Fly.Campaign
         {
             ViewContext.Active.camera.SetDesiredZoom(1.6f);
 
-            // workshop is never assigned in this class, so this path depends on it being set
-            // before a loss.
+            // workshop is the player's HQ, assigned in Init, so this path follows the fortress
+            // after a loss.
             if (workshop.Delete)
             {
                 ViewContext.Active.camera.SetDesiredCenter(workshop.Position);
