@@ -16,8 +16,8 @@ namespace Fly.Campaign
         Vector2 arrowWoldSpace;
 
         /// <summary>
-        /// Top is 0, so HasFlag(Top) is true for every value, and the Top branch always adds its
-        /// -600 Y offset.
+        /// Top is 0, so HasFlag(Top) is true for every value; the Top branch adds its -600 Y offset
+        /// only when the direction is exactly Top.
         /// </summary>
         [System.Flags]
         public enum Direction
@@ -77,7 +77,7 @@ namespace Fly.Campaign
             {
                 actualCenter.Y += 400;
             }
-            if (pointingAt.HasFlag(Direction.Top))
+            if (pointingAt == Direction.Top)
             {
                 actualCenter.Y -= 600;
             }
