@@ -382,7 +382,6 @@ namespace Fly
                 structLevel = (ownerStructure as Structure).Level;
             }
             float scale = structLevel * 0.25f + 1;
-            Fire(scale);
 
             switch (key)
             {
@@ -454,7 +453,7 @@ namespace Fly
                 case Structure.Key.RollingShot:
                     shot = new RollingShot();
                     break;
-                // These keys leave shot null, so the following assignments throw.
+                // These keys leave shot null, so nothing is fired.
                 case Structure.Key.RollingShotTower:
                     break;
                 case Structure.Key.DummyShot:
@@ -462,6 +461,11 @@ namespace Fly
                 case Structure.Key.ShieldShot:
                     break;
             }
+            if (shot == null)
+            {
+                return null;
+            }
+            Fire(scale);
             shot.Velocity = shotVelocity;
             shot.Owner = playerID;
             shot.shotLevel = structLevel;
