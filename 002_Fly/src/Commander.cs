@@ -338,7 +338,10 @@ namespace Fly
         {
             Vector2 dir = pos - this.Position;
             // Normalizing a zero vector, when pos equals Position, gives NaN components.
-            dir.Normalize();
+            if (dir.LengthSquared() > 0)
+            {
+                dir.Normalize();
+            }
             this.moveDir = dir;
         }
 
