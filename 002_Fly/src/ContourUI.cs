@@ -130,6 +130,7 @@ namespace Fly
 			Vector2 curr = new Vector2(bg.Min.X, bg.Min.Y) + new Vector2(buildWidth);
 			curr.X = MoreMath.RoundToNearest(curr.X, buildWidth);
 			curr.Y = MoreMath.RoundToNearest(curr.Y, buildWidth);
+			float startY = curr.Y;
 			curr.X += buildWidth * 0.5f;
 			for (int x = 0; x < width; x++)
 			{
@@ -144,9 +145,8 @@ namespace Fly
 					curr.Y += buildWidth;
 				}
 				curr.X += buildWidth;
-				// Resets Y to 0, not to the snapped start row, so every column after the first
-				// begins at world Y 0.
-				curr.Y = 0;
+				// Resets Y to the snapped start row, so every column begins at the same height.
+				curr.Y = startY;
 			}
 		}
 		
