@@ -76,6 +76,8 @@ namespace Fly
                         // The disable buff lasts exactly as long as the area, so the ice and the
                         // disable end together.
                         component.buffs.TryAddBuff(-1f, Buff.Type.Disable, Buff.Owner.None, (float)this.Duration, (GameObj)this);
+                        if (this.count >= this.iceChunks.Length)
+                            continue;
                         // frozenStructs and iceChunks share an index, so the chunk at position i
                         // always follows structure i.
                         this.frozenStructs.Add(component);
