@@ -583,9 +583,8 @@ namespace Fly
         private float timeSinceLastFrame;
         protected override void Update(GameTime gameTime)
         {
-            // Milliseconds is only the millisecond part of the elapsed time, so a gap of a full
-            // second or more loses its whole seconds.
-            delta = gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
+            // Full elapsed time in seconds, including any whole seconds of a long gap.
+            delta = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
             totalTime += delta;
 
