@@ -50,6 +50,11 @@ namespace Fly
 
         public static void Place(BoundingBox box)
         {
+            if (grassIndex >= grasses.Length)
+            {
+                return;
+            }
+
             float spacing = 75;
             float spacingX = 7;
 
