@@ -55,7 +55,8 @@ namespace Fly
 		public override void Shutdown()
 		{
 			// Flagging Delete lets the updater drop the shield; it is not disposed here.
-			shield.Delete = true;
+			if (shield != null)
+				shield.Delete = true;
 			shield = null;
 
 			base.Shutdown();
