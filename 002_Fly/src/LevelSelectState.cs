@@ -524,6 +524,11 @@ namespace Fly
                     levels[i].status.FPS = 15.0f;
 
                 }
+                if(totalTime > 2.0f && !revealDone && levels.Count > 0 && WasLevelJustCompleted(levels[levels.Count - 1].filename))
+                {
+                    revealDone = true;
+                    revealTimer = -1.1f;
+                }
                 levelSelector.Position = levels[selectedLevel].position;
                 levelSelector.Scale = new Vector2(1.0f + (float)System.Math.Sin((double)totalTime * 10.0f) * 0.05f);
                 
