@@ -49,9 +49,9 @@ namespace Fly
             visible = true;
 
             int i;
-            // Shows one layer fewer than the level lists; the rest are hidden. The last listed
-            // layer is still set up in Update, but it stays hidden.
-            for (i = 0; i < info.layerImageNames.Count - 1 && i < layers.Length; i++)
+            // Shows every layer the level lists, up to the number of layer sprites; the rest
+            // are hidden.
+            for (i = 0; i < info.layerImageNames.Count && i < layers.Length; i++)
             {
                 
                 layers[i].Show();
