@@ -75,8 +75,8 @@ namespace Fly
 
             subState = SubState.ShowVictory;
 
-            // The counters are zeroed before base.Init, so no earlier round's values can reach the
-            // sheets.
+            // The counters are zeroed before base.Init, and the panel text is reset below, so no
+            // earlier round's values can reach the sheets.
             for (int i = 0; i < 2; i++)
             {
                 stats[i].deathCounter = 0;
@@ -133,6 +133,8 @@ namespace Fly
                     }
                 }
                 sheet[i].GetElementByName("EfficiencyText").Text = ((int)(efficiency[i] * 100)).ToString() + "%";
+                sheet[i].GetElementByName("CostText").Text = "0";
+                sheet[i].GetElementByName("DestructionText").Text = "0";
             }
 
             // The sparkle starts with zero size. Once stats are showing, Scale is eased toward
