@@ -64,11 +64,11 @@ namespace Fly
 
                 if (Vector2.DistanceSquared(obj.Renderable.Center, base.Renderable.Center) < r * r)
                 {
-                    // If a worker arrives without a resource, t is null and reading Value throws.
+                    // If a worker arrives without a resource, t is null and nothing is upgraded.
                     Treasure t = worker.resource as Treasure;
 
                     // Processed values never match here, so each treasure is upgraded only once.
-                    if (t.Value == Treasure.ValueType.Small || t.Value == Treasure.ValueType.Large)
+                    if (t != null && (t.Value == Treasure.ValueType.Small || t.Value == Treasure.ValueType.Large))
                     {
                         if (t.Value == Treasure.ValueType.Small)
                             t.Value = Treasure.ValueType.SmallProcessed;
