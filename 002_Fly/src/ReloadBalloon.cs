@@ -21,8 +21,8 @@ namespace Fly
             return base.IsType(type);
         }
         /// <summary>
-        /// At most 20 lines can be drawn; more than 20 affected structures in range would run past
-        /// the end of this array.
+        /// At most 20 lines can be drawn; affected structures in range beyond 20 still get the buff
+        /// but no line.
         /// </summary>
         Sprite[] affectLines = new Sprite[20];
         public ReloadBalloon(Slot defSlot)
@@ -102,6 +102,7 @@ namespace Fly
                 if (Vector2.DistanceSquared(structs[i].Position, renderable.Center) < territory.Radius * territory.Radius && !(structs[i] is GoldMine) && !(structs[i] is Headquarters) && !(structs[i] is TerritoryMarker) && !(structs[i] is ReloadBalloon) && structs[i] != this)
                 {
                     (structs[i] as Structure).buffs.TryAddBuff(-DefinitionSlot.GetAttack(level) / 100f, Buff.Type.Cooldown, Buff.Owner.ReloadBalloon, -1, this);
+                    if (lineIndex >= affectLines.Length) continue;
                     affectLines[lineIndex].Position = renderable.Position;
                     affectLines[lineIndex].Origin = new Vector2(0.5f, 1f);
                     affectLines[lineIndex].Show();
