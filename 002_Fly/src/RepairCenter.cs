@@ -254,6 +254,8 @@ namespace Fly
                 public override bool TryActivateActiveSlot()
                 {
          
+                        if (targetUI.target == null)
+                                return false;
                         targetToHeal = targetUI.target;
                         currCoolDownTime = 0;
                         // The heal lasts 60% of the slot cooldown, e.g. a 10 s cooldown heals over
