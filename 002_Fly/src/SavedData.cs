@@ -16,7 +16,7 @@ namespace Fly
     {
         /// <summary>
         /// Blocks until the user picks a storage device and the container opens; callers must
-        /// dispose the returned container.
+        /// dispose the returned container. Returns null if the selector is cancelled.
         /// </summary>
         public static StorageContainer GetContainer()
         {
@@ -24,6 +24,11 @@ namespace Fly
             result.AsyncWaitHandle.WaitOne();
 
             StorageDevice device = StorageDevice.EndShowSelector(result);
+            if (device == null)
+            {
+                result.AsyncWaitHandle.Close();
+                return null;
+            }
             
             result = device.BeginOpenContainer("StorageCannonBrawl", null, null);
             result.AsyncWaitHandle.WaitOne();
@@ -46,6 +51,7 @@ namespace Fly
         public static void Load()
         {
             StorageContainer container = GetContainer();
+            if (container == null) return;
 
             if (!container.FileExists(filename))
             {
@@ -89,6 +95,7 @@ namespace Fly
             data.hash = SaveGameData.CalculateHash(data);
 
             StorageContainer container = GetContainer();
+            if (container == null) return;
 
             // open or create the file
             Stream stream = container.OpenFile(filename, FileMode.Create);
@@ -111,6 +118,7 @@ namespace Fly
         public static void SaveSettings()
         {
             StorageContainer container = GetContainer();
+            if (container == null) return;
 
             // open or create the file
             Stream stream = container.OpenFile(settingsFilename, FileMode.Create);
@@ -131,6 +139,7 @@ namespace Fly
         public static void LoadSettings()
         {
             StorageContainer container = GetContainer();
+            if (container == null) return;
 
             if (!container.FileExists(settingsFilename))
             {
@@ -201,17 +210,15 @@ namespace Fly
         }
 
         /// <summary>
-        /// Strips relative path prefixes, then matches loosely: either name containing the other
-        /// counts. With names like "level1" and "level10", the first entry in list order wins.
+        /// Callers name a level by its bare file name or by its path, so both names are reduced to
+        /// the file name without folder or extension, then matched exactly.
         /// </summary>
         internal static int GetLevelEntryIndexFor(string p)
         {
-            p = p.Replace("../../../", "");
+            p = Path.GetFileNameWithoutExtension(p);
             for(int i=0; i<data.levelData.Count; ++i)
             {
-                if (data.levelData[i].name.CompareTo(p) == 0
-                    || p.Contains(data.levelData[i].name)
-                    || data.levelData[i].name.Contains(p))
+                if (Path.GetFileNameWithoutExtension(data.levelData[i].name).CompareTo(p) == 0)
                 {
                     return i;
                 }
