@@ -72,6 +72,7 @@ namespace Fly
             this.Shutdown();
             this.cloudNames.Clear();
             ((Renderable)this.sun).Position = new Vector2(500f, 0.0f);
+            ((Renderable)this.sun).Show();
             this.levelInfo = Levels.GetLevelInfoFor(filename);
             XDocument levelXml = this.levelInfo.levelXml;
             for (XElement xelement1 = (levelXml.FirstNode as XElement).FirstNode as XElement; xelement1 != null; xelement1 = xelement1.NextNode as XElement)
