@@ -114,6 +114,7 @@ namespace Fly
             if (wantUpgradeOnActivate && !structure.UpgradesComplete())
             {
                 structure.Upgrade();
+                wantUpgradeOnActivate = false;
             }
 
             readjustedInInterval++;
