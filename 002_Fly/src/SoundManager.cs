@@ -29,8 +29,8 @@ namespace Fly
         static Dictionary<string, int> cyclingIndices = new Dictionary<string, int>();
 
         /// <summary>
-        /// Loads a new instance on every call and keeps it in the piano list; that list is never
-        /// cleared here.
+        /// Loads a new instance on every call and keeps it in the piano list; stopped instances
+        /// are disposed and dropped from that list on each call.
         /// </summary>
         public static void PlayPianoKey(string pianoKeySound, float volume, float pitch, float pan)
         {
@@ -39,6 +39,13 @@ namespace Fly
 
             HandlePiano(volume, pitch, pan, instance);
 
+            pianoeffects.RemoveAll(i =>
+            {
+                if (i.State != SoundState.Stopped)
+                    return false;
+                i.Dispose();
+                return true;
+            });
             pianoeffects.Add(instance);
 
         }
