@@ -1432,10 +1432,10 @@ namespace Fly
                 PlayerMap.TryGetValue(owner, out p);
                 if (p != null)
                 {
-                    // Special power goes only when the owner's map entry has a different ID than
-                    // its key. Each hit adds 0.25× the damage, plus 1.5× on the HQ or 0.5×
+                    // Special power goes only to an attacker other than this structure's owner.
+                    // Each hit adds 0.25× the damage, plus 1.5× on the HQ or 0.5×
                     // elsewhere.
-                    if (owner != p.ID && owner != -1)
+                    if (owner != playerID && owner != -1)
                     {
                         p.AddSpecialPower(actualDamage * 0.25f);
 
