@@ -402,8 +402,8 @@ namespace Fly
                                         {
                                             if (toTarget.LengthSquared() > 0 && !Terrain.PointHit(check2))
                                             {
-                                                // Walks forward 10 units at a time, multiplied by
-                                                // toTarget, until the ground ahead is another edge
+                                                // Walks forward 10 units at a time toward the
+                                                // target's side, until the ground ahead is another edge
                                                 // or roughly level with secondhit.
                                                 while (!IsInflectionPoint(f, toTarget))
                                                 {
@@ -432,7 +432,7 @@ namespace Fly
                                                         }
                                                     }
 
-                                                    f = f + new Vector2(10, 0) * toTarget;
+                                                    f = f + new Vector2(10, 0) * dir;
                                                 }
                                             }
 
