@@ -49,9 +49,12 @@ namespace Fly
 
         public void Shutdown()
         {
-            // Disposes the shared effect; the null check in the constructor does not see this, so
-            // later unlocks reuse the disposed object.
-            sparkle.Dispose();
+            // Disposes the shared effect and clears it so the next unlock loads a fresh one.
+            if (sparkle != null)
+            {
+                sparkle.Dispose();
+                sparkle = null;
+            }
         }
     }
     /// <summary>
@@ -92,10 +95,11 @@ namespace Fly
 
         public static void Update(float delta)
         {
-            // Every queued unlock writes into the same UI, so the last entry's texts and scale win
-            // on each frame.
+            // Only the current unlock writes into the shared UI on each frame.
             for (int i = 0; i < unlocks.Count; i++)
             {
+                if (i != current)
+                    continue;
                 unlocks[i].Update(delta, desiredPos);
                 unlockUI.Show();
                 if (unlocks[i].def.unlockType == World.UnlockDef.UnlockType.Building || unlocks[i].def.unlockType == World.UnlockDef.UnlockType.Pilot || unlocks[i].def.unlockType == World.UnlockDef.UnlockType.Misc)
