@@ -223,7 +223,7 @@ namespace Fly
 
 
             XElement node = doc.FirstNode as XElement;
-            node = node.FirstNode as XElement;
+            node = node.Elements().FirstOrDefault();
             while (node != null)
             {
                 if (node.Name == "ambience")
@@ -369,7 +369,7 @@ namespace Fly
 
                     terrain.Add(s);
                 }
-                node = node.NextNode as XElement;
+                node = node.ElementsAfterSelf().FirstOrDefault();
             }
 
             // An invisible 2048x1024 sprite that gives the world its bounding box. The liquid
