@@ -156,13 +156,12 @@ namespace Fly
 
         bool WasLevelJustCompleted(string l)
         {
-            // An empty name would be contained in every filename, so it has to be rejected before
-            // the substring test.
+            // An empty name means no level was just completed.
             if(levelJustCompleted.Length == 0)
                 return false;
-            // Matching is by substring in either direction, so a completed-level name that is a
-            // prefix or part of another filename also marks that other level as just completed.
-            return l == levelJustCompleted || l.Contains(levelJustCompleted) || levelJustCompleted.Contains(l);
+            // The completed name may be a path, so both are matched by file name alone, as
+            // SavedData matches its level entries.
+            return System.IO.Path.GetFileNameWithoutExtension(l) == System.IO.Path.GetFileNameWithoutExtension(levelJustCompleted);
         }
 
         private void RefreshLevelInfo()
