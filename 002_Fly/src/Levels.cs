@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using System.Xml.Linq;
+using System.Linq;
 using System.IO;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -27,14 +28,13 @@ namespace Fly
                 // Expects the root element's first node to be an element; a leading comment or
                 // whitespace node makes master null and throws.
                 XElement master = levelXml.FirstNode as XElement;
-                XElement element = master.FirstNode as XElement;
+                XElement element = master.Elements().FirstOrDefault();
                 while (element != null)
                 {
                     if (element.Name == "backgroundlayers")
                     {
-                        // Walks only direct element children; the loop stops at the first
-                        // non-element node, such as a comment, so later layers would be skipped.
-                        XElement bg = element.FirstNode as XElement;
+                        // Walks only direct element children, passing over comments.
+                        XElement bg = element.Elements().FirstOrDefault();
                         while (bg != null)
                         {
                             if (bg.Name == "name")
@@ -55,7 +55,7 @@ namespace Fly
                                 backgroundOffsets.Add(new Vector2(pos[0], pos[1]));
                             }
 
-                            bg = bg.NextNode as XElement;
+                            bg = bg.ElementsAfterSelf().FirstOrDefault();
                         }
                     }
                     else if (element.Name == "terrain")
@@ -66,7 +66,7 @@ namespace Fly
                     }
 
 
-                    element = element.NextNode as XElement;
+                    element = element.ElementsAfterSelf().FirstOrDefault();
                 }
             }
         }

@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
+using System.Linq;
 
 namespace Fly
 {
@@ -75,11 +76,11 @@ namespace Fly
             ((Renderable)this.sun).Show();
             this.levelInfo = Levels.GetLevelInfoFor(filename);
             XDocument levelXml = this.levelInfo.levelXml;
-            for (XElement xelement1 = (levelXml.FirstNode as XElement).FirstNode as XElement; xelement1 != null; xelement1 = xelement1.NextNode as XElement)
+            for (XElement xelement1 = (levelXml.FirstNode as XElement).Elements().FirstOrDefault(); xelement1 != null; xelement1 = xelement1.ElementsAfterSelf().FirstOrDefault())
             {
                 if (xelement1.Name == (XName)"clouds")
                 {
-                    for (XElement xelement2 = xelement1.FirstNode as XElement; xelement2 != null; xelement2 = xelement2.NextNode as XElement)
+                    for (XElement xelement2 = xelement1.Elements().FirstOrDefault(); xelement2 != null; xelement2 = xelement2.ElementsAfterSelf().FirstOrDefault())
                     {
                         if (xelement2.Name == (XName)"name")
                         {
@@ -90,12 +91,12 @@ namespace Fly
                 }
                 if (xelement1.Name == (XName)"backgroundlayers")
                 {
-                    XElement xelement2 = xelement1.FirstNode as XElement;
+                    XElement xelement2 = xelement1.Elements().FirstOrDefault();
                     this.autoFog = false;
                     int index = 0;
                     this.backgroundLayers = new List<Sprite>();
                     this.backgroundLayerIDs = new List<int>();
-                    for (; xelement2 != null; xelement2 = xelement2.NextNode as XElement)
+                    for (; xelement2 != null; xelement2 = xelement2.ElementsAfterSelf().FirstOrDefault())
                     {
                         if (xelement2.Name == (XName)"name")
                         {
