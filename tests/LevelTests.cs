@@ -83,6 +83,28 @@ namespace Fly.Tests
         }
 
         /// <summary>
+        /// Learn Upgrades is lost as the other levels are: the player's fortress falls, the camera
+        /// follows it with its line, and the loss screen follows.
+        /// </summary>
+        [Fact]
+        public void TheUpgradesLevelIsLostWhenThePlayersFortressFalls()
+        {
+            GameHost.StepUntil(() => GameState.Active is TitleState);
+            try
+            {
+                LoadLevel("learnupgrades");
+                SwitchTo(GameStateType.Campaign);
+                PlayIntro((Campaign.Script)Script.GetValue(GameState.Active));
+                Structure.PlayerMap[0].HQ.TakeDamage(Structure.PlayerMap[0].HQ.MaxLife * 10, 1);
+                GameHost.StepUntil(() => GameState.Active is CampaignLossState, 1500);
+            }
+            finally
+            {
+                SwitchTo(GameStateType.MainMenu);
+            }
+        }
+
+        /// <summary>
         /// Each level's script plays its intro, then is won as every script but the intro's is:
         /// the enemy base falls (through the game's own damage) and the campaign end screen follows.
         /// </summary>
