@@ -22,7 +22,7 @@ namespace Fly
         // Summoned by FrostTower.
         public FrostShot()
         {
-            this.renderable = (Fly.Renderable)new Sprite();
+            this.renderable = new Sprite();
         }
 
         protected override void RefreshForLevel()
@@ -39,9 +39,9 @@ namespace Fly
             base.BBox = MoreMath.Translate(this.renderable.BoundingBox, new Vector3(-this.renderable.Position, 0.0f));
             // Damage and frost duration come from the owner's "Frost Shot" slot for the current
             // level. With no player entry the previous values stay.
-            if (Fly.Structure.PlayerMap.ContainsKey(this.owner))
+            if (Structure.PlayerMap.ContainsKey(this.owner))
             {
-                Fly.Slot slotByName = Fly.Structure.PlayerMap[this.owner].FindSlotByName("Frost Shot");
+                Slot slotByName = Structure.PlayerMap[this.owner].FindSlotByName("Frost Shot");
                 this.Damage = slotByName.GetAttack(this.shotLevel);
                 this.frostDuration = slotByName.GetLife(this.shotLevel);
             }
@@ -67,7 +67,7 @@ namespace Fly
 
         public override void Update(float delta)
         {
-            this.renderable.Rotation = (float)Math.Atan2((double)this.velocity.Y, (double)this.velocity.X);
+            this.renderable.Rotation = (float)Math.Atan2(this.velocity.Y, this.velocity.X);
             base.Update(delta);
             this.trail.Z = this.renderable.Z + 0.01f;
         }
@@ -75,23 +75,23 @@ namespace Fly
         public override void Explode()
         {
             // The frost radius grows by 20 per level: 175, 195, 215.
-            float _radius = 175f;
+            float radius = 175f;
             if (this.shotLevel == 1)
-                _radius = 195f;
+                radius = 195f;
             else if (this.shotLevel == 2)
-                _radius = 215f;
-            FrostArea _f = new FrostArea(_radius);
-            _f.Position = this.Position;
-            _f.Duration = this.frostDuration;
+                radius = 215f;
+            FrostArea area = new FrostArea(radius);
+            area.Position = this.Position;
+            area.Duration = this.frostDuration;
             // Owner and duration must be set before the area is added, because its first update
             // picks the enemy and buff length from them.
-            _f.owner = this.owner;
-            GOUpdater.Add(_f);
+            area.owner = this.owner;
+            GOUpdater.Add(area);
             this.blastRadius = 30f;
-            this.damageRadius = _radius;
+            this.damageRadius = radius;
             this.explodeScaleMod = 0.45f;
             // Each level is louder and lower pitched. Level 2 gives volume 0.55 and pitch -0.54.
-            SoundMgr.PlaySound("Sound/icefreeze", 0.35f + (float)this.shotLevel * 0.1f, -0.2f - (float)this.shotLevel * 0.17f, 0.0f);
+            SoundMgr.PlaySound("Sound/icefreeze", 0.35f + this.shotLevel * 0.1f, -0.2f - this.shotLevel * 0.17f, 0.0f);
             base.Explode();
         }
 

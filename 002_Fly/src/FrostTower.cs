@@ -3,12 +3,12 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Fly
 {
-    internal class FrostTower : Fly.AttackTower
+    internal class FrostTower : AttackTower
     {
-        public FrostTower(Fly.Slot definitionSlot)
+        public FrostTower(Slot definitionSlot)
           : base(definitionSlot)
         {
-            this.renderable = (Fly.Renderable)new Sprite();
+            this.renderable = new Sprite();
             Sprite renderable = (Sprite)this.renderable;
             renderable.Origin = new Vector2(0.5f, 0.85f);
             renderable.SetTexture("Buildings/FrostTower/Upgrade1/base_red");
@@ -28,16 +28,16 @@ namespace Fly
             // would lack the effect name.
             this.cannon.cannonFireEffectName = "Content/Effects/snowcannonfire.txt";
             base.Update(delta);
-            float num = 1f;
+            float flip = 1f;
             // Flipped towers mirror the barrel's horizontal offset.
             if (((Sprite)this.renderable).SpriteEffects == SpriteEffects.FlipHorizontally)
-                num = -1f;
+                flip = -1f;
             if (this.level == 0)
-                this.cannon.Position = this.Position + new Vector2(this.renderable.Size.X * 0.15f * num, 0.0f) + this.buildingNormal * (-this.renderable.Size.Y * 0.72f);
+                this.cannon.Position = this.Position + new Vector2(this.renderable.Size.X * 0.15f * flip, 0.0f) + this.buildingNormal * (-this.renderable.Size.Y * 0.72f);
             if (this.level == 1)
-                this.cannon.Position = this.Position + new Vector2(this.renderable.Size.X * 0.2f * num, 0.0f) + this.buildingNormal * (-this.renderable.Size.Y * 0.72f);
+                this.cannon.Position = this.Position + new Vector2(this.renderable.Size.X * 0.2f * flip, 0.0f) + this.buildingNormal * (-this.renderable.Size.Y * 0.72f);
             if (this.level == 2)
-                this.cannon.Position = this.Position + new Vector2(this.renderable.Size.X * 0.2f * num, 0.0f) + this.buildingNormal * (-this.renderable.Size.Y * 0.72f);
+                this.cannon.Position = this.Position + new Vector2(this.renderable.Size.X * 0.2f * flip, 0.0f) + this.buildingNormal * (-this.renderable.Size.Y * 0.72f);
             // The cannon sits just behind the tower body.
             this.cannon.Z = this.renderable.Z - 0.0001f;
         }
@@ -45,9 +45,9 @@ namespace Fly
         public override bool TryActivateActiveSlot()
         {
             // The cooldown resets only if a shot was fired. The method reports true either way.
-            if (this.cannon.Fire(this.ChargeTime, Fly.Structure.Key.FrostShot) != null)
+            if (this.cannon.Fire(this.ChargeTime, Structure.Key.FrostShot) != null)
             {
-                SoundMgr.PlaySound("Sound/iceshot", 1f, 0.0f - (float)this.level * 0.33f, 0.0f);
+                SoundMgr.PlaySound("Sound/iceshot", 1f, 0.0f - this.level * 0.33f, 0.0f);
                 this.CurrCoolDownTime = 0.0f;
             }
             return true;
@@ -82,14 +82,14 @@ namespace Fly
             }
             // The slot is looked up again after the player changes, so it belongs to the new
             // owner.
-            this.slot = this.GetPlayer().FindSlotByKey(Fly.Structure.Key.FrostShot);
+            this.slot = this.GetPlayer().FindSlotByKey(Structure.Key.FrostShot);
         }
 
         public override void RefreshCannon()
         {
-            string str = "blue";
+            string color = "blue";
             if (this.playerID == 1)
-                str = "red";
+                color = "red";
             string cannonPolygonBase = "Buildings/FrostTower/Upgrade0/barrel";
             if (this.level == 1)
                 cannonPolygonBase = "Buildings/FrostTower/Upgrade1/barrel";
@@ -103,8 +103,8 @@ namespace Fly
                 this.cannon = new Cannon(this.playerID, cannonPolygonBase + "0", cannonPolygonBase + "1", cannonPolygonBase + "2");
             // Only the level 2 barrel has a team-coloured middle piece.
             if (this.level == 2)
-                this.cannon = new Cannon(this.playerID, cannonPolygonBase + "0", cannonPolygonBase + "1_" + str, cannonPolygonBase + "2");
-            this.cannon.ownerStructure = (Fly.Structure)this;
+                this.cannon = new Cannon(this.playerID, cannonPolygonBase + "0", cannonPolygonBase + "1_" + color, cannonPolygonBase + "2");
+            this.cannon.ownerStructure = this;
             GOUpdater.Add(this.cannon);
             // The firing range grows with level: 210, 265, 355.
             if (this.level == 0)
