@@ -9,7 +9,7 @@ namespace Fly
         public int owner;
         public float Duration = 7f;
         private float radius;
-        private List<Fly.Structure> frozenStructs = new List<Fly.Structure>(30);
+        private List<Structure> frozenStructs = new List<Structure>(30);
         private FrostArea.Arm[] arms;
         private Sprite[] iceChunks = new Sprite[16];
         private int count;
@@ -55,10 +55,10 @@ namespace Fly
             base.OnFirstUpdate();
             // Only structures of the other player are frozen. For two players, (owner + 1) % 2
             // maps 0 to 1 and 1 to 0, so owner must be set before the first update.
-            List<GameObj> structures = Fly.Structure.GetPlayer((this.owner + 1) % 2).Structures;
+            List<GameObj> structures = Structure.GetPlayer((this.owner + 1) % 2).Structures;
             for (int index = 0; index < structures.Count; ++index)
             {
-                Fly.Structure component = structures[index] as Fly.Structure;
+                Structure component = structures[index] as Structure;
                 // Territory markers are never disabled or given an ice chunk.
                 if (!(component is TerritoryMarker))
                 {
