@@ -150,7 +150,7 @@ namespace Fly
                 flag.Visible = renderable.ShouldRender();
             else
                 flag.Visible = false;
-            // Flag sits on the top edge of the bollard, drawn just in front of it; the symbol is
+            // Flag sits on the top edge of the bollard, drawn just behind it; the symbol is
             // layered in front of the flag.
             flag.Position = renderable.Center + renderable.Size * new Vector2(0, -0.5f);
             flag.Z = renderable.Z - 0.001f;
