@@ -141,17 +141,7 @@ namespace Fly
 
             Structure.PlayerMap.TryGetValue(1, out oppo);
             if (oppo == owner)
-            {
-                oppo = null;
-                foreach (Player other in Structure.PlayerMap.Values)
-                {
-                    if (other != owner)
-                    {
-                        oppo = other;
-                        break;
-                    }
-                }
-            }
+                Structure.PlayerMap.TryGetValue(0, out oppo);
 
             // This indexer throws if the player id is missing, unlike the TryGetValue above. The
             // cannon hides while a building is being carried.
