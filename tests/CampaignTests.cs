@@ -45,6 +45,33 @@ namespace Fly.Tests
             GameHost.Press(Keys.X, 300);
         }
 
+        /// <summary>
+        /// A dialogue line that comes due while another is shown waits its turn, and the dialogue
+        /// is not done until it too has been shown.
+        /// </summary>
+        [Fact]
+        public void DialogueIsNotDoneWhileALineThatCameDueIsStillUnshown()
+        {
+            GameHost.StepUntil(() => GameState.Active is TitleState);
+            InGameScript dialogue = new InGameScript();
+            InGameScript.Line later = dialogue.AddLineAtCurrTime(1, "later");
+            InGameScript.Line first = dialogue.AddLineAtCurrTime(0, "first");
+            try
+            {
+                for (int i = 0; i < 1200 && !later.Done; i++)
+                {
+                    GameHost.Step();
+                    dialogue.Update(1 / 60f);
+                    Assert.False(dialogue.Done && !later.Done, "done with a line unshown");
+                }
+                Assert.True(first.Done && later.Done && dialogue.Done);
+            }
+            finally
+            {
+                dialogue.Shutdown();
+            }
+        }
+
         [Fact]
         public void TheIntroLevelIsWonAndSavedThenALaterLevelIsLostRetriedAndLeft()
         {

@@ -116,9 +116,9 @@ namespace Fly
                                 lines[i].Done = true;
                                 if (lines[i] == currLine)
                                     currLine = null;
-                            }
 
-                            numComplete++;
+                                numComplete++;
+                            }
                         }
                     }
                 }
