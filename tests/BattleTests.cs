@@ -29,6 +29,37 @@ namespace Fly.Tests
             return sheet.GetElementByName(side).GetElementByName(name).Text;
         }
 
+        /// <summary>
+        /// A shot that hits an enemy building directly deals its blast damage by distance: the
+        /// enemy base, hit at its top, far from its centre, takes less than the full damage.
+        /// </summary>
+        [Fact]
+        public void ADirectHitOnABuildingFallsOffWithDistanceFromTheBlast()
+        {
+            GameHost.StepUntil(() => GameState.Active is TitleState);
+            try
+            {
+                LevelTests.LoadLevel("learnupgrades");
+                LevelTests.SwitchTo(GameStateType.Campaign);
+                LevelTests.PlayIntro((Campaign.Script)LevelTests.Script.GetValue(GameState.Active));
+                Structure hq = Structure.PlayerMap[1].HQ;
+                float life = hq.Life;
+                Shot shot = new NormalShot();
+                shot.Owner = 0;
+                shot.Velocity = new Vector2(0, 200);
+                shot.Position = new Vector2(hq.BBox.Min.X + 30, hq.BBox.Min.Y - 20);
+                GOUpdater.Add(shot);
+                shot.Damage = 10;
+                GameHost.StepUntil(() => shot.ShotState != Shot.State.Firing, 300);
+                GameHost.Step();
+                Assert.InRange(life - hq.Life, 0.1f, 9f);
+            }
+            finally
+            {
+                LevelTests.SwitchTo(GameStateType.MainMenu);
+            }
+        }
+
         [Fact]
         public void LocalMatchBuildsFiresEndsOnTheEndScreenAndSavesThePlayCount()
         {

@@ -414,8 +414,7 @@ namespace Fly
                 e.Show();
                 e.Start();
                 e.Release();
-                // Passes discreteDamage as it stands now. DoCollision sets it only after calling
-                // Explode, so a direct structure hit reaches here with it still false.
+                // A direct structure hit (DoCollision) sets discreteDamage before calling Explode.
                 DoDamageToGameObjects(pos,
                     damageRadius, owner, damage, false, discreteDamage);
 
@@ -472,8 +471,8 @@ namespace Fly
                     }
                     else
                     {
-                        Explode();
                         discreteDamage = true;
+                        Explode();
                     }
                 }
             }
