@@ -184,12 +184,12 @@ namespace Fly
 
             if (entering)
             {
-                this.entering = false;
+                this.entering = true;
                 bool noPlayers = true;
 
                 foreach (KeyValuePair<int, Player> p in Structure.PlayerMap)
                 {
-                    this.entering = true;
+                    this.entering = false;
                     noPlayers = false;
                 }
 
