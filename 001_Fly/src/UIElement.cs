@@ -322,8 +322,7 @@ namespace Fly
                 {
                     Vector2 topLeft = new Vector2(ViewContext.Active.camera.BBox.Min.X, ViewContext.Active.camera.BBox.Min.Y);
                     Vector2 scale = ViewContext.Active.camera.ZoomV;
-                    mySprite.Position = (mySprite.Position - topLeft) * scale;
-                    myText.Position = (myText.Position - topLeft) * scale;
+                    relativePos = (value - topLeft) * scale;
                 }
                 this.UpdatePos(true);
             }
